@@ -3,7 +3,7 @@ using UnityEngine;
 
 public partial class terraincomposer_save : MonoBehaviour
 {
-	public override void set_object_child(object_class @object, Vector3 rotation)
+	public virtual void set_object_child(object_class @object, Vector3 rotation)
 	{
 		for (int i = 0;
 		i < @object.object_child.Count;
@@ -22,7 +22,7 @@ public partial class terraincomposer_save : MonoBehaviour
 		}
 	}
 
-	public override void create_object_child_list(object_class @object)
+	public virtual void create_object_child_list(object_class @object)
 	{
 		if (!@object.prelayer_created)
 		{
@@ -40,7 +40,7 @@ public partial class terraincomposer_save : MonoBehaviour
 		}
 	}
 
-	public override void calc_filter_value(filter_class filter, float counter_y, float x)
+	public virtual void calc_filter_value(filter_class filter, float counter_y, float x)
 	{
 		float distort1 = default(float);
 		float distort2 = default(float);
@@ -729,7 +729,7 @@ public partial class terraincomposer_save : MonoBehaviour
 		}
 	}
 
-	public override void calc_subfilter_value(filter_class filter, subfilter_class subfilter, float counter_y, float x)
+	public virtual void calc_subfilter_value(filter_class filter, subfilter_class subfilter, float counter_y, float x)
 	{
 		float distort1 = 0;
 		float distort2 = UnityEngine.Random.Range(0f, 1f);
@@ -943,7 +943,7 @@ public partial class terraincomposer_save : MonoBehaviour
 		}
 	}
 
-	public override void calc_raw_value(raw_class raw, float local_x, float local_y)
+	public virtual void calc_raw_value(raw_class raw, float local_x, float local_y)
 	{
 		if (raw.raw_list_mode == list_condition_enum.Terrain)
 		{
@@ -1033,7 +1033,7 @@ public partial class terraincomposer_save : MonoBehaviour
 		}
 	}
 
-	public override float calc_pixel_edge(Texture2D texture, int local_x, int local_y, int radius, Color color)
+	public virtual float calc_pixel_edge(Texture2D texture, int local_x, int local_y, int radius, Color color)
 	{
 		return 0;
 	}

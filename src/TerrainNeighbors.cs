@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class TerrainNeighbors : MonoBehaviour
+{
+	public Terrain left;
+	public Terrain top;
+	public Terrain right;
+	public Terrain bottom;
+}
