@@ -46,6 +46,7 @@ public partial class terraincomposer_save : MonoBehaviour {
 			Vector3 position = terrains[count].terrain.transform.position;
 			Vector3 size = terrains[count].terrain.terrainData.size;
 			terrains[count].rect = new Rect(position.x, position.z, size.x, size.z);
+			get_terrain_settings(terrains[count], "(res)(con)(spl)");
 		}
 	}
 

@@ -99,15 +99,12 @@ namespace UnityEngine
 		}
 		void BuildAlphamaps(bool keep) {
 			Texture2D[] old = alpha_textures;
-			int old_layers = keep ? Math.Min(old.Length * 4, splats.Length) : 0, n = alpha_res * alpha_res;
 			alpha_textures = new Texture2D[(splats.Length + 3) / 4];
 			for (int t = 0; t < alpha_textures.Length; t++) {
+				if (keep && t < old.Length && old[t].width == alpha_res) { alpha_textures[t] = old[t]; continue; }
 				alpha_textures[t] = new Texture2D(alpha_res, alpha_res, TextureFormat.RGBA32, false) { name = "SplatAlpha " + t };
-				if (t < old.Length && old_layers > t * 4 && old[t].width == alpha_res)
-					for (int i = 0; i < n; i++) for (int c = 0; c < 4 && t * 4 + c < old_layers; c++) alpha_textures[t].pixels[i][c] = old[t].pixels[i][c];
+				if (t == 0) for (int i = 0; i < alpha_res * alpha_res; i++) alpha_textures[0].pixels[i].r = 1;
 			}
-			if ((old_layers == 0 || old[0].width != alpha_res) && alpha_textures.Length > 0)
-				for (int i = 0; i < n; i++) alpha_textures[0].pixels[i].r = 1;
 		}
 		public float[,,] GetAlphamaps(int x, int y, int width, int height) {
 			int layers = alphamapLayers;
