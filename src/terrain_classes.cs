@@ -129,7 +129,6 @@ public class splatPrototype_class
 	public Vector2 tileSize = new Vector2(10, 10);
 	public Vector2 tileOffset;
 	public Vector2 normal_tileSize = new Vector2(-1, -1);
-	public Vector2 tileSize_old;
 	public float strength = -1;
 	public float strength_splat = -1;
 }

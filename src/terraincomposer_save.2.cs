@@ -135,7 +135,7 @@ public partial class terraincomposer_save : MonoBehaviour {
     }
 
     public virtual void erase_terrain(int number) {
-        if (terrains.Count > 1) terrains.RemoveAt(number); else terrains[number] = (terrain_class)null;
+        if (terrains.Count > 1) terrains.RemoveAt(number); else terrains[number] = new terrain_class();
         if (terrains.Count == 1) {
             terrains[0].tile_x = 0;
             terrains[0].tile_z = 0;
@@ -474,14 +474,14 @@ public partial class terraincomposer_save : MonoBehaviour {
                 terrains[j].splat_layer = new float[(int)(Mathf.Ceil((float)terrains[j].splat_length / (float)4) * (float)4)];
             }
             if (!grass_output) continue;
-            terrains[j].grass_detail = new detail_class[((Array)preterrain.terrain.terrainData.detailPrototypes).Length];
+            terrains[j].grass_detail = new detail_class[((Array)terrains[j].terrain.terrainData.detailPrototypes).Length];
             if (((Array)terrains[j].terrain.terrainData.detailPrototypes).Length < ((Array)terrains[0].terrain.terrainData.detailPrototypes).Length) {
                 preterrain = terrains[j];
                 return -8;
             }
             for (int k = 0; k < ((Array)terrains[j].grass_detail).Length; k++) {
                 terrains[j].grass_detail[k] = new detail_class();
-                terrains[j].grass_detail[k].detail = (int[,])Array.CreateInstance(typeof(int), new int[2]{(int)preterrain.detail_resolution, (int)preterrain.detail_resolution});
+                terrains[j].grass_detail[k].detail = (int[,])Array.CreateInstance(typeof(int), new int[2]{(int)terrains[j].detail_resolution, (int)terrains[j].detail_resolution});
             }
             terrains[j].grass = new float[((Array)terrains[j].terrain.terrainData.detailPrototypes).Length];
         }

@@ -927,7 +927,6 @@ public partial class terraincomposer_save : MonoBehaviour
 						}
 						else if (current_layer.output == layer_output_enum.heightmap)
 						{
-							if (!button_export)
 							{
 								preterrain.heights[heightmap_y, heightmap_x] = preterrain.heights[heightmap_y, heightmap_x] + filter_value * current_layer.strength;
 							}
@@ -1034,11 +1033,11 @@ public partial class terraincomposer_save : MonoBehaviour
 							pixel [1] = byte_hi * 1f / 255f;
 							pixel [2] = byte_lo * 1f / 255f;
 							pixel [3] = 0;
-							export_bytes[(heightmap_x * 2 + heightmap_y * 2049 * 2)] = (byte)(byte_hi);
-							export_bytes[(heightmap_x * 2 + 1 + heightmap_y * 2049 * 2)] = (byte)(byte_lo);
+							export_bytes[(heightmap_x * 2 + heightmap_y * (int)preterrain.heightmap_resolution * 2)] = (byte)(byte_hi);
+							export_bytes[(heightmap_x * 2 + 1 + heightmap_y * (int)preterrain.heightmap_resolution * 2)] = (byte)(byte_lo);
 						}
 						
-						export_texture.SetPixel (map_x, map_y, pixel);
+						export_texture.SetPixel (heightmap_output ? heightmap_x : map_x, heightmap_output ? heightmap_y : map_y, pixel);
 					}
 					else
 					{
@@ -1078,7 +1077,7 @@ public partial class terraincomposer_save : MonoBehaviour
 			prelayer3.counter_y = prelayer3.counter_y - this.prelayer.prearea.step.y;
 		}
 		
-		prelayer3.y = prelayer3.y - (((float)(generate_step)) + 1) * this.prelayer.prearea.step.y;
+		prelayer3.y = prelayer3.counter_y;
 		generate_time = Time.realtimeSinceStartup - generate_time_start;
 		return 0;
 	}

@@ -127,7 +127,7 @@ public partial class terraincomposer_save : MonoBehaviour
 			{
 				filter_input = Mathf.Sin(x * 1f / 20f);
 			}
-			else if (type == device2_type_enum.Sin)
+			else if (type == device2_type_enum.Cos)
 			{
 				filter_input = Mathf.Cos(x * 1f / 20f);
 			}
@@ -434,7 +434,7 @@ public partial class terraincomposer_save : MonoBehaviour
 							{
 								var d3 = current_layer.splat_output.splat[count_value];
 								float f;
-								preterrain.splat[d3] = f = preterrain.splat[d3] + current_layer.splat_output.splat_calc[count_value] * subfilter_value * filter.strength;
+								preterrain.splat[d3] = f = preterrain.splat[d3] + current_layer.splat_output.splat_calc[count_value] * subfilter_value * filter.strength * current_layer.strength;
 								count_value++;
 							}
 						}
@@ -455,7 +455,7 @@ public partial class terraincomposer_save : MonoBehaviour
 			if (current_layer.output == layer_output_enum.color)
 			{
 				count_value = 0;
-				while (count_value < current_layer.splat_output.splat.Count)
+				while (count_value < 3)
 				{
 					preterrain.splat[count_value] = preterrain.splat[count_value] * (image[count_value] * (current_layer.strength * filter.strength * subfilter_value));
 					count_value++;
@@ -468,7 +468,7 @@ public partial class terraincomposer_save : MonoBehaviour
 					count_value = 0;
 					while (count_value < current_layer.splat_output.splat.Count)
 					{
-						preterrain.splat[count_value] = preterrain.splat[count_value] * (current_layer.splat_output.splat_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value));
+						preterrain.splat[current_layer.splat_output.splat[count_value]] = preterrain.splat[current_layer.splat_output.splat[count_value]] * (current_layer.splat_output.splat_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value));
 						count_value++;
 					}
 				}
@@ -490,7 +490,7 @@ public partial class terraincomposer_save : MonoBehaviour
 		{
 			if (current_layer.output == layer_output_enum.heightmap)
 			{
-				if (filter_input * filter_strength * subfilter_value != 0f)
+				if (filter_input * filter.strength * subfilter_value != 0f)
 				{
 					filter_value /= filter_input * filter.strength * subfilter_value;
 				}
@@ -505,7 +505,7 @@ public partial class terraincomposer_save : MonoBehaviour
 			if (current_layer.output == layer_output_enum.color)
 			{
 				count_value = 0;
-				while (count_value < current_layer.splat_output.splat.Count)
+				while (count_value < 3)
 				{
 					if (image[count_value] * (current_layer.strength * filter.strength * subfilter_value) != 0f)
 					{
@@ -523,7 +523,7 @@ public partial class terraincomposer_save : MonoBehaviour
 					{
 						if (current_layer.splat_output.splat_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value) != 0f)
 						{
-							preterrain.splat[count_value] = preterrain.splat[count_value] / (current_layer.splat_output.splat_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value));
+							preterrain.splat[current_layer.splat_output.splat[count_value]] = preterrain.splat[current_layer.splat_output.splat[count_value]] / (current_layer.splat_output.splat_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value));
 						}
 						count_value++;
 					}
@@ -560,7 +560,7 @@ public partial class terraincomposer_save : MonoBehaviour
 				count_value = 0;
 				while (count_value < 3)
 				{
-					preterrain.splat[count_value] = preterrain.splat[count_value] + image[0] * (current_layer.strength * filter.strength * subfilter_value) / current_layer.prefilter.filter_index.Count;
+					preterrain.splat[count_value] = preterrain.splat[count_value] + image[count_value] * (current_layer.strength * filter.strength * subfilter_value) / current_layer.prefilter.filter_index.Count;
 					count_value++;
 				}
 			}
@@ -571,7 +571,7 @@ public partial class terraincomposer_save : MonoBehaviour
 					count_value = 0;
 					while (count_value < current_layer.splat_output.splat.Count)
 					{
-						preterrain.splat[count_value] = preterrain.splat[count_value] + current_layer.splat_output.splat_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value) / current_layer.prefilter.filter_index.Count;
+						preterrain.splat[current_layer.splat_output.splat[count_value]] = preterrain.splat[current_layer.splat_output.splat[count_value]] + current_layer.splat_output.splat_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value) / current_layer.prefilter.filter_index.Count;
 						count_value++;
 					}
 				}
@@ -604,7 +604,7 @@ public partial class terraincomposer_save : MonoBehaviour
 				count_value = 0;
 				while (count_value < 3)
 				{
-					preterrain.splat[count_value] = Mathf.Abs(preterrain.splat[count_value] - image[0] * (current_layer.strength * filter.strength * subfilter_value));
+					preterrain.splat[count_value] = Mathf.Abs(preterrain.splat[count_value] - image[count_value] * (current_layer.strength * filter.strength * subfilter_value));
 					count_value++;
 				}
 			}
@@ -615,7 +615,7 @@ public partial class terraincomposer_save : MonoBehaviour
 					count_value = 0;
 					while (count_value < current_layer.splat_output.splat.Count)
 					{
-						preterrain.splat[count_value] = Mathf.Abs(preterrain.splat[count_value] - current_layer.splat_output.splat_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value));
+						preterrain.splat[current_layer.splat_output.splat[count_value]] = Mathf.Abs(preterrain.splat[current_layer.splat_output.splat[count_value]] - current_layer.splat_output.splat_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value));
 						count_value++;
 					}
 				}
@@ -661,7 +661,7 @@ public partial class terraincomposer_save : MonoBehaviour
 						count_value = 0;
 						while (count_value < current_layer.splat_output.splat.Count)
 						{
-							preterrain.splat[count_value] = current_layer.splat_output.splat_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value);
+							preterrain.splat[current_layer.splat_output.splat[count_value]] = current_layer.splat_output.splat_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value);
 							count_value++;
 						}
 					}
@@ -708,7 +708,7 @@ public partial class terraincomposer_save : MonoBehaviour
 						count_value = 0;
 						while (count_value < current_layer.splat_output.splat.Count)
 						{
-							preterrain.splat[count_value] = current_layer.splat_output.splat_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value);
+							preterrain.splat[current_layer.splat_output.splat[count_value]] = current_layer.splat_output.splat_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value);
 							count_value++;
 						}
 					}
@@ -968,19 +968,19 @@ public partial class terraincomposer_save : MonoBehaviour
 		if (raw.flip_x)
 		{
 			multix = -1;
-			plusx = raw_files[raw.file_index[raw.raw_number]].resolution;
+			plusx = raw_files[raw.file_index[raw.raw_number]].resolution - 1;
 		}
 		if (raw.flip_y)
 		{
 			multiy = -1;
-			plusy = raw_files[raw.file_index[raw.raw_number]].resolution;
+			plusy = raw_files[raw.file_index[raw.raw_number]].resolution - 1;
 		}
 		if (raw.raw_mode == image_mode_enum.MultiTerrain)
 		{
 			float tileoffset_x = default(float);
-			tileoffset_x = raw_files[raw.file_index[raw.raw_number]].resolution / preterrain.tiles.x * preterrain.tile_x;
+			tileoffset_x = (raw_files[raw.file_index[raw.raw_number]].resolution - 1) / preterrain.tiles.x * preterrain.tile_x;
 			float tileoffset_y = default(float);
-			tileoffset_y = raw_files[raw.file_index[raw.raw_number]].resolution / preterrain.tiles.y * preterrain.tile_z;
+			tileoffset_y = (raw_files[raw.file_index[raw.raw_number]].resolution - 1) / preterrain.tiles.y * preterrain.tile_z;
 			pixel.x = Mathf.Round((((local_x / raw.conversion_step.x + tileoffset_x) * multix - raw.tile_offset_x + plusx) / raw.tile_x));
 			pixel.y = Mathf.Round((((local_y / raw.conversion_step.y + tileoffset_y) * multiy - raw.tile_offset_y + plusy) / raw.tile_y));
 		}

@@ -50,8 +50,8 @@ public partial class terraincomposer_save : MonoBehaviour
 		}
 		else if (preimage.image_mode == image_mode_enum.MultiTerrain)
 		{
-			float multi_block_x = preimage.image[preimage.image_number].width / preterrain.tiles.x * preterrain.tile_x;
-			float multi_block_y = preimage.image[preimage.image_number].height / preterrain.tiles.y * preterrain.tile_z;
+			float multi_block_x = (preimage.image[preimage.image_number].width - 1) / preterrain.tiles.x * preterrain.tile_x;
+			float multi_block_y = (preimage.image[preimage.image_number].height - 1) / preterrain.tiles.y * preterrain.tile_z;
 			
 			calc_pixel.x = Mathf.Round((((local_x / preimage.conversion_step.x) + multi_block_x) * flip_x - preimage.tile_offset_x + offset_x) / preimage.tile_x);
 			calc_pixel.y = Mathf.Round((((local_y / preimage.conversion_step.y) + multi_block_y) * flip_y - preimage.tile_offset_y + offset_y) / preimage.tile_y);
@@ -525,7 +525,7 @@ public partial class terraincomposer_save : MonoBehaviour
 						}
 						
 						// tree prefilter
-						call_from = 1;
+						call_from = 1; count_tree = tree_count;
 						loop_prefilter(lay1.tree_output.tree[tree_count].prefilter, index, pre_fix, pre_inf, loop_inactive, pre_image_size, pre_template, pre_unload_texture, pre_error, pre_color, pre_rawfile, pre_cmd, pre_close_all_foldout, pre_foldout_filter, pre_foldout_subfilter, pre_load_raw_files, pre_set_as_default);
 					}
 					
@@ -710,8 +710,8 @@ public partial class terraincomposer_save : MonoBehaviour
 								if (!raw_files[filter_class1.raw.file_index[raw_load_count]].loaded)
 									if (!raw_files[filter_class1.raw.file_index[raw_load_count]].exists())
 									{
-										script_base.erase_raw_file(raw_load_count);
-										erase_raw_file(raw_load_count);
+										script_base?.erase_raw_file(filter_class1.raw.file_index[raw_load_count]);
+										erase_raw_file(filter_class1.raw.file_index[raw_load_count]);
 										filter_class1.raw.file_index.RemoveAt(raw_load_count);
 										raw_load_count--;
 										
@@ -924,7 +924,7 @@ public partial class terraincomposer_save : MonoBehaviour
 							color_count--;
 						}
 						else if (filter[prefilter1.filter_index[preimage_o_count]].preimage.precolor_range.color_range[color_count].select_output > index)
-							filter[prefilter1.filter_index[preimage_o_count]].preimage.precolor_range.color_range[color_count].select_output = index;
+							filter[prefilter1.filter_index[preimage_o_count]].preimage.precolor_range.color_range[color_count].select_output--;
 					}
 				}
 		}

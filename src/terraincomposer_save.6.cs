@@ -164,7 +164,7 @@ public partial class terraincomposer_save : MonoBehaviour {
 	public int get_rank_in_list(List<int> list, int number) {
 		int rank = 0;
 		for (int count = 0; count < list.Count; count++) {
-			if (list[number] > list[count]) rank++;
+			if (list[number] > list[count] || list[number] == list[count] && count < number) rank++;
 		}
 		return rank;
 	}
@@ -294,7 +294,7 @@ public partial class terraincomposer_save : MonoBehaviour {
 
 	public void set_all_trees_settings_terrains(terrain_class preterrain1, int tree_number) {
 		for (int count = 0; count < terrains.Count; count++) {
-			for (int count_tree = 0; count_tree < preterrain1.treePrototypes.Count; count_tree++) terrains[count].treePrototypes[count_tree].bendFactor = preterrain1.treePrototypes[tree_number].bendFactor;
+			for (int count_tree = 0; count_tree < terrains[count].treePrototypes.Count; count_tree++) terrains[count].treePrototypes[count_tree].bendFactor = preterrain1.treePrototypes[tree_number].bendFactor;
 			check_synchronous_terrain_trees(terrains[count]);
 			if (!(terrains[count].color_terrain[0] >= 1.5f)) terrains[count].color_terrain = terrains[count].color_terrain + new Color(0.5f, 1f, 0.5f, 0.5f);
 		}
@@ -537,7 +537,7 @@ public partial class terraincomposer_save : MonoBehaviour {
 
 	public void copy_terrain_splat(splatPrototype_class splatPrototype1, splatPrototype_class splatPrototype2) {
 		splatPrototype2.texture = splatPrototype1.texture;
-		splatPrototype2.tileSize_old = splatPrototype1.tileSize_old;
+		splatPrototype2.tileSize = splatPrototype1.tileSize;
 		splatPrototype2.tileOffset = splatPrototype1.tileOffset;
 	}
 

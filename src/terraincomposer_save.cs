@@ -692,7 +692,7 @@ else {
 		if (mark_linked) {
 			var count0 = 0;
 			for (; count0 < raw_files.Count; count0++) {
-				if (!raw_files[count0].created) {
+				if (raw_files[count0].created) {
 					raw_files[count0].linked = false;
 				};
 			};
