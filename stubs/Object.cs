@@ -19,7 +19,6 @@ namespace UnityEngine
 		public static bool operator !=(Object a, Object b) => !(a == b);
 		public override bool Equals(object o) => o == null ? Dead(this) : ReferenceEquals(this, o);
 		public override int GetHashCode() => id;
-		public override string ToString() => name + " (" + GetType().FullName + ")";
 
 		public static Object Instantiate(Object original) {
 			if (original is GameObject g) return Clone(g, g.name + "(Clone)");
@@ -64,7 +63,6 @@ namespace UnityEngine
 			}
 			else if (o is Component c) c.gameObject?.components.Remove(c);
 		}
-		public static void Destroy(Object o) => DestroyImmediate(o);
 		public static T[] FindObjectsOfType<T>() where T : Object {
 			var list = new List<T>();
 			foreach (GameObject g in GameObject.scene) {
@@ -86,10 +84,7 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
 	}
 
-	public class Behaviour : Component
-	{
-		public bool enabled = true;
-	}
+	public class Behaviour : Component {}
 
 	public class MonoBehaviour : Behaviour {}
 
@@ -99,7 +94,6 @@ namespace UnityEngine
 		internal readonly List<Component> components = new List<Component>();
 		internal bool active = true;
 		public Transform transform { get; }
-		public GameObject() : this("New Game Object") {}
 		public GameObject(string name) {
 			this.name = name;
 			transform = new Transform { gameObject = this };
@@ -107,9 +101,7 @@ namespace UnityEngine
 			scene.Add(this);
 		}
 		public static GameObject Find(string name) => scene.Find(g => g.name == name && g.activeInHierarchy);
-		public bool activeSelf => active;
 		public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-		public void SetActive(bool value) => active = value;
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 		public Component AddComponent(Type type) {
 			Component c = (Component)Activator.CreateInstance(type);
@@ -143,19 +135,13 @@ namespace UnityEngine
 			set { Vector3 d = value - pos; pos = value; foreach (Transform c in children) c.position += d; }
 		}
 		public Quaternion rotation {
-			get => rot;
 			set {
 				Quaternion d = value * Quaternion.Inverse(rot);
 				rot = value;
 				foreach (Transform c in children) { c.position = pos + d * (c.pos - pos); c.rotation = d * c.rot; }
 			}
 		}
-		public Vector3 localPosition {
-			get => parent_transform == null ? pos : pos - parent_transform.pos;
-			set => position = parent_transform == null ? value : parent_transform.pos + value;
-		}
-		public Vector3 eulerAngles { get => rot.eulerAngles; set => rotation = Quaternion.Euler(value); }
-		public Vector3 localEulerAngles { get => eulerAngles; set => eulerAngles = value; }
+		public Vector3 eulerAngles => rot.eulerAngles;
 		public Vector3 lossyScale {
 			get { Vector3 s = localScale; for (Transform p = parent_transform; p != null; p = p.parent_transform) s = new Vector3(s.x * p.localScale.x, s.y * p.localScale.y, s.z * p.localScale.z); return s; }
 		}
@@ -169,11 +155,6 @@ namespace UnityEngine
 		}
 		public int childCount => children.Count;
 		public Transform GetChild(int index) => children[index];
-		public Transform Find(string path) {
-			Transform t = this;
-			foreach (string part in path.Split('/')) { t = t.children.Find(c => c.name == part); if (t == null) return null; }
-			return t;
-		}
 		public Vector3 TransformPoint(Vector3 p) {
 			Vector3 s = lossyScale;
 			return pos + rot * new Vector3(p.x * s.x, p.y * s.y, p.z * s.z);
@@ -184,13 +165,11 @@ namespace UnityEngine
 	{
 		public Vector3[] vertices = new Vector3[0], normals = new Vector3[0];
 		public int[] triangles = new int[0];
-		public Vector2[] uv = new Vector2[0];
 	}
 
 	public class MeshFilter : Component
 	{
 		public Mesh sharedMesh;
-		public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
 	}
 
 	public class Material : Object {}
@@ -203,10 +182,5 @@ namespace UnityEngine
 	public static class Resources
 	{
 		public static void UnloadAsset(Object assetToUnload) {}
-	}
-
-	public static class Application
-	{
-		public static string dataPath => System.IO.Directory.GetCurrentDirectory();
 	}
 }

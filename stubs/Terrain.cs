@@ -16,7 +16,7 @@ namespace UnityEngine
 
 	public class SplatPrototype
 	{
-		public Texture2D texture, normalMap;
+		public Texture2D texture;
 		public Vector2 tileSize = new Vector2(15, 15), tileOffset;
 	}
 
@@ -28,9 +28,7 @@ namespace UnityEngine
 
 	public class DetailPrototype
 	{
-		public GameObject prototype;
-		public Texture2D prototypeTexture;
-		public float minWidth = 1, maxWidth = 2, minHeight = 1, maxHeight = 2, bendFactor = 0.1f;
+		public float bendFactor = 0.1f;
 	}
 
 	public class TerrainData : Object
@@ -54,8 +52,6 @@ namespace UnityEngine
 				if (p + 1 != heightmapResolution) heights = new float[p + 1, p + 1];
 			}
 		}
-		public int heightmapWidth => heightmapResolution;
-		public int heightmapHeight => heightmapResolution;
 		public float[,] GetHeights(int xBase, int yBase, int width, int height) {
 			var r = new float[height, width];
 			for (int j = 0; j < height; j++) for (int i = 0; i < width; i++) r[j, i] = heights[yBase + j, xBase + i];

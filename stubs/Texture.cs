@@ -5,16 +5,14 @@ using StbImageWriteSharp;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
 	public enum TextureWrapMode { Repeat, Clamp }
-	public enum FilterMode { Point, Bilinear, Trilinear }
 
 	public class Texture : Object
 	{
 		public virtual int width { get; protected set; }
 		public virtual int height { get; protected set; }
 		public TextureWrapMode wrapMode { get; set; }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 	}
 
 	public class Texture2D : Texture
@@ -37,14 +35,6 @@ namespace UnityEngine
 		Color Read(int i) { Color c = pixels[i]; if (format == TextureFormat.RGB24) c.a = 1; return c; }
 		public Color GetPixel(int x, int y) => Read(Index(x, y));
 		public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color; }
-		public Color GetPixelBilinear(float u, float v) {
-			float x = u * width - 0.5f, y = v * height - 0.5f;
-			int x0 = Mathf.FloorToInt(x), y0 = Mathf.FloorToInt(y);
-			float fx = x - x0, fy = y - y0;
-			Color a = GetPixel(x0, y0) * (1 - fx) + GetPixel(x0 + 1, y0) * fx, b = GetPixel(x0, y0 + 1) * (1 - fx) + GetPixel(x0 + 1, y0 + 1) * fx;
-			return a * (1 - fy) + b * fy;
-		}
-		public Color[] GetPixels() => GetPixels(0, 0, width, height);
 		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) {
 			var r = new Color[blockWidth * blockHeight];
 			for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = Read((y + j) * width + x + i);
@@ -56,7 +46,6 @@ namespace UnityEngine
 			for (int j = 0; j < blockHeight; j++) Array.Copy(colors, j * blockWidth, pixels, (y + j) * width + x, blockWidth);
 		}
 		public void Apply() {}
-		public void Apply(bool updateMipmaps) {}
 		public byte[] EncodeToPNG() {
 			var data = new byte[width * height * 4];
 			for (int y = 0; y < height; y++)
