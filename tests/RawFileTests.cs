@@ -4,14 +4,16 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-public class RawFileTests
+public class RawFileTests : IDisposable
 {
-	static readonly string dir = Directory.CreateTempSubdirectory("tc_raw_").FullName;
+	readonly string dir = Directory.CreateTempSubdirectory("tc_raw_").FullName;
+
+	public void Dispose() => Directory.Delete(dir, true);
 
 	static int sample(int row, int col) => row * 1000 + col * 15 + 5;
 
 	// a square 16-bit raw file of res x res samples, row after row, in Windows (little-endian) or Mac byte order
-	static string write_raw(string name, int res, bool mac = false, int add = 0) {
+	string write_raw(string name, int res, bool mac = false, int add = 0) {
 		byte[] bytes = new byte[res * res * 2];
 		for (int r = 0; r < res; r++) for (int c = 0; c < res; c++) {
 			int v = sample(r, c) + add, i = (r * res + c) * 2;
@@ -115,7 +117,7 @@ public class RawFileTests
 		for (int i = 0; i < 4; i++) Assert.Equal(names[i], script.raw_files[raw.file_index[i]].filename);
 	}
 
-	static terraincomposer_save raw_scene(int count, params string[] files) {
+	terraincomposer_save raw_scene(int count, params string[] files) {
 		terraincomposer_save script = Scene.create(count);
 		filter_class f = Scene.first_filter(script);
 		f.type = condition_type_enum.RawHeightmap;
