@@ -159,6 +159,18 @@ public class LayerStackTests
 	}
 
 	[Fact]
+	public void line_points_are_added_and_erased_at_their_place() {
+		var s = Scene.create();
+		var line_list = s.prelayer.layer[0].object_output.line_placement.line_list;
+		var first = line_list[0];
+		s.add_line_point(line_list, 0);
+		Assert.Same(first, line_list[1]);
+		Assert.Equal(256, line_list[0].points.Count);
+		s.erase_line_point(line_list, 0);
+		Assert.Same(first, line_list.Single());
+	}
+
+	[Fact]
 	public void set_view_only_selected_shows_one_output() {
 		var s = Scene.create();
 		var p = s.prelayer;
