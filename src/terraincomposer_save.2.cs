@@ -454,6 +454,7 @@ public partial class terraincomposer_save : MonoBehaviour {
                     set_terrain_splat_textures(terrains[j], terrains[j]);
                     check_synchronous_terrain_splat_textures(terrains[j]);
                 }
+                get_terrain_settings(terrains[j], "(spl)");
                 terrains[j].splat = new float[terrains[j].splat_length];
                 terrains[j].splat_layer = new float[(int)(Mathf.Ceil((float)terrains[j].splat_length / (float)4) * (float)4)];
             } else if (splat_output) {

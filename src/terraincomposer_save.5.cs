@@ -604,7 +604,7 @@ public partial class terraincomposer_save : MonoBehaviour
 		
 		for (count_filter = 0; count_filter < prefilter1.filter_index.Count; count_filter++)
 		{
-			filter_class filter_class1 = filter[prefilter1.filter_index[count_filter]];
+			filter_class filter_class1 = prefilter1.filter_index[count_filter] < filter.Count ? filter[prefilter1.filter_index[count_filter]] : null;
 			
 			if (erase_deactive)
 			{
@@ -629,8 +629,8 @@ public partial class terraincomposer_save : MonoBehaviour
 					{
 						erase_filter_reference(prefilter1, count_filter);
 						count_filter--;
-						continue;
 					}
+					continue;
 				}
 				else
 					if (filter[prefilter1.filter_index[count_filter]].linked)
@@ -768,7 +768,7 @@ public partial class terraincomposer_save : MonoBehaviour
 				filter_class1.sub_strength_set = false;
 				for (count_subfilter = 0; count_subfilter < filter_class1.presubfilter.subfilter_index.Count; count_subfilter++)
 				{
-					subfilter_class subfilter_class1 = subfilter[filter_class1.presubfilter.subfilter_index[count_subfilter]];
+					subfilter_class subfilter_class1 = filter_class1.presubfilter.subfilter_index[count_subfilter] < subfilter.Count ? subfilter[filter_class1.presubfilter.subfilter_index[count_subfilter]] : null;
 					
 					// erase deactive
 					if (erase_deactive)
@@ -795,8 +795,8 @@ public partial class terraincomposer_save : MonoBehaviour
 							{
 								erase_subfilter_reference(filter_class1.presubfilter, count_subfilter);
 								count_subfilter--;
-								continue;
 							}
+							continue;
 						}
 						
 						if (subfilter[filter_class1.presubfilter.subfilter_index[count_subfilter]].linked)

@@ -46,7 +46,7 @@ public partial class terraincomposer_save : MonoBehaviour {
 			Vector3 position = terrains[count].terrain.transform.position;
 			Vector3 size = terrains[count].terrain.terrainData.size;
 			terrains[count].rect = new Rect(position.x, position.z, size.x, size.z);
-			get_terrain_settings(terrains[count], "(res)(con)(spl)");
+			get_terrain_settings(terrains[count], color_output ? "(res)(con)" : "(res)(con)(spl)");
 		}
 	}
 
@@ -67,6 +67,10 @@ public partial class terraincomposer_save : MonoBehaviour {
 		TerrainData terrain_data = preterrain1.terrain.terrainData;
 		bool all = command.IndexOf("(all)") != -1;
 		if (all || command.IndexOf("(siz)") != -1 || command.IndexOf("(fir)") != -1) preterrain1.size = terrain_data.size;
+		if (command.IndexOf("(fir)") != -1) {
+			preterrain1.prearea.area_max = new Rect(0, 0, preterrain1.size.x, preterrain1.size.z);
+			resolution = preterrain1.size.x;
+		}
 		if (all || command.IndexOf("(res)") != -1) {
 			preterrain1.heightmap_resolution = terrain_data.heightmapResolution;
 			preterrain1.splatmap_resolution = terrain_data.alphamapResolution;

@@ -24,6 +24,16 @@ public class GenerationTests
 		for (int y = 0; y < 33; y++) for (int x = 0; x < 33; x++) Assert.Equal(0.3f * data.size.y, data.GetHeight(x, y), 3);
 	}
 
+	[Theory, InlineData(2000), InlineData(500)]
+	public void heightmap_layer_covers_a_terrain_of_any_size(float size) {
+		var script = Scene.create(1, 0, size);
+		var filter1 = Scene.first_filter(script);
+		filter1.type = Always;
+		filter1.curve_position = 0.5f;
+		generate(script);
+		for (int y = 0; y < 33; y++) for (int x = 0; x < 33; x++) Assert.Equal(0.5f, height(script, x, y), 3);
+	}
+
 	static readonly Color red = new(1, 0, 0), blue = new(0, 0, 1);
 
 	static TerrainData data(terraincomposer_save script, int terrain = 0) => script.terrains[terrain].terrain.terrainData;
@@ -69,7 +79,7 @@ public class GenerationTests
 		}
 	}
 
-	static void add_colors(terraincomposer_save script, params Color[] colors) {
+	static void add_colors(terraincomposer_save script, bool apply_textures, params Color[] colors) {
 		var range = script.prelayer.layer[0].color_output.precolor_range[0];
 		script.prelayer.layer[0].output = color;
 		foreach (Color color1 in colors) {
@@ -77,7 +87,7 @@ public class GenerationTests
 			range.color_range_value.add_value(range.color_range.Count - 1, 50);
 		}
 		range.set_precolor_range_curve();
-		script.set_all_terrain_color_textures(false);
+		if (apply_textures) script.set_all_terrain_color_textures(false);
 		script.color_output = true;
 	}
 
@@ -115,7 +125,7 @@ public class GenerationTests
 		var script = Scene.create(terrains, 2);
 		if (terrains > 1) script.fit_terrain_tiles(script.terrains[0], true);
 		first(script, Image);
-		if (output == color) add_colors(script, red, blue);
+		if (output == color) add_colors(script, true, red, blue);
 		if (output == splat) add_splats(script.prelayer.layer[0], 0, 1);
 		script.splat_output = output == splat;
 		script.button_export = export;
@@ -141,6 +151,19 @@ public class GenerationTests
 		if (!export) return;
 		Assert.Equal(terrains, Directory.GetFiles(script.export_path).Length);
 		Directory.Delete(script.export_path, true);
+	}
+
+	// 2 splat textures on the terrain, a third added in the component but not applied
+	[Fact]
+	public void color_output_applies_the_splat_list_first() {
+		var script = Scene.create(1, 2);
+		script.terrains[0].splatPrototypes.Add(new splatPrototype_class { texture = new Texture2D(4, 4) });
+		first(script, Image);
+		add_colors(script, false, red, blue);
+		generate(script, false);
+		Assert.Equal(new[] { 3, 3 }, new[] { script.terrains[0].splatPrototypes.Count, data(script).splatPrototypes.Length });
+		assert_color(red, alpha(script, 2, 16));
+		assert_color(blue, alpha(script, 29, 16));
 	}
 
 	[Fact]
@@ -215,7 +238,7 @@ public class GenerationTests
 		layer.strength = layer_output == heightmap ? 0.25f : 1;
 		layer.prefilter.filter_index.Clear();
 		if (layer_output == splat) add_splats(layer, 2, 3);
-		if (layer_output == color) add_colors(script, new(0.8f, 0.4f, 0.2f), new(0.2f, 0.4f, 0.8f));
+		if (layer_output == color) add_colors(script, true, new(0.8f, 0.4f, 0.2f), new(0.2f, 0.4f, 0.8f));
 		add_filter(script, output == max ? 0.2f : 0.6f, add);
 		if (muted) add_filter(script, 0.5f, add).strength = 0;
 		add_filter(script, output == max ? 0.6f : 0.2f, output);

@@ -258,6 +258,20 @@ public class LayerStackTests
 		else Assert.Equal(new[] { 3, 1, 1 }, new[] { s.settings.filters_linked, s.settings.subfilters_linked, s.settings.prelayers_linked });
 	}
 
+	// filter and subfilter references past their lists: "(fix)" erases them, "(inf)" leaves them
+	[Theory, InlineData("(fix)"), InlineData("(inf)")]
+	public void fix_and_info_pass_dangling_references(string command) {
+		var s = Scene.create();
+		var prefilter = s.prelayer.layer[0].prefilter;
+		prefilter.filter_index.Add(99);
+		Scene.first_filter(s).presubfilter.subfilter_index.Add(99);
+		s.loop_prelayer(command, 0, true);
+		bool fix = command == "(fix)";
+		Assert.Equal(fix ? new[] { 0 } : new[] { 0, 99 }, prefilter.filter_index);
+		Assert.Equal(fix ? new int[0] : new[] { 99 }, Scene.first_filter(s).presubfilter.subfilter_index);
+		Assert.Equal(new[] { 1, 0 }, new[] { s.filter.Count, s.subfilter.Count });
+	}
+
 	// "(ed)": an erased splat entry takes its image selections along, the higher ones move down
 	[Fact]
 	public void erase_deactive_erases_inactive_layers_filters_and_entries() {
@@ -324,14 +338,14 @@ public class LayerStackTests
 	public void references_are_stored_by_name_and_found_again() {
 		var s = Scene.create();
 		var terrain = s.terrains[0].terrain;
-		terrain.name = "issue7_terrain";
+		terrain.name = "reference_terrain";
 		var output = add_layer(s, O.@object).object_output;
 		s.add_object(output, 0);
 		var object1 = output.@object[0];
-		var rock = object1.object1 = new GameObject("issue7_rock");
-		var parent = object1.parent = new GameObject("issue7_parent").transform;
+		var rock = object1.object1 = new GameObject("reference_rock");
+		var parent = object1.parent = new GameObject("reference_parent").transform;
 		s.set_references();
-		Assert.Equal("issue7_terrain issue7_rock issue7_parent", s.terrains[0].name + " " + object1.name + " " + object1.parent_name);
+		Assert.Equal("reference_terrain reference_rock reference_parent", s.terrains[0].name + " " + object1.name + " " + object1.parent_name);
 		s.terrains[0].terrain = null;
 		object1.object1 = null;
 		object1.parent = null;
@@ -358,5 +372,13 @@ public class LayerStackTests
 		s.set_area_cube(0);
 		Assert.Equal(new Vector3(-250, 7, -100), s.transform.position);
 		Assert.Equal(new Vector3(300, 50, 400), s.transform.localScale);
+	}
+
+	[Fact]
+	public void set_area_cube_spans_a_2000_m_terrain() {
+		var s = Scene.create(1, 0, 2000);
+		s.set_area_cube(0);
+		Assert.Equal(new Vector3(0, 0, 0), s.transform.position);
+		Assert.Equal(new Vector3(2000, 50, 2000), s.transform.localScale);
 	}
 }

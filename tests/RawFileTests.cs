@@ -1,4 +1,4 @@
-// Raw heightmap files (issue 5): add, assign, auto search, erase/clean, and the RawHeightmap filter in a generation.
+// Raw heightmap files: add, assign, auto search, erase/clean, and the RawHeightmap filter in a generation.
 using System;
 using System.IO;
 using UnityEngine;

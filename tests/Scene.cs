@@ -6,14 +6,15 @@ using Xunit;
 
 public static class Scene
 {
-	// a component with `count` terrains of 33x33 heights, 32x32 alphamaps, made by create_terrain
-	public static terraincomposer_save create(int count = 1, int splats = 0) {
+	// a component with `count` terrains of 33x33 heights, 32x32 alphamaps, size x and z metres, made by create_terrain
+	public static terraincomposer_save create(int count = 1, int splats = 0, float size = 1000) {
 		terraincomposer_save script = new GameObject("TerrainComposer").AddComponent<terraincomposer_save>();
 		terrain_class terrain1 = script.terrains[0];
 		terrain1.heightmap_resolution_list = 0;
 		terrain1.splatmap_resolution_list = 1;
 		terrain1.detailmap_resolution_list = 0;
 		script.set_terrain_resolution_from_list(terrain1);
+		terrain1.size = new Vector3(size, 600, size);
 		for (int i = 0; i < splats; i++) {
 			terrain1.splatPrototypes.Add(new splatPrototype_class());
 			terrain1.splatPrototypes[i].texture = new Texture2D(4, 4);
