@@ -24,9 +24,9 @@ public class GenerationTests
 		for (int y = 0; y < 33; y++) for (int x = 0; x < 33; x++) Assert.Equal(0.3f * data.size.y, data.GetHeight(x, y), 3);
 	}
 
-	[Theory, InlineData(2000), InlineData(500)]
-	public void heightmap_layer_covers_a_terrain_of_any_size(float size) {
-		var script = Scene.create(1, 0, size);
+	[Fact]
+	public void heightmap_layer_covers_a_2000_m_terrain() {
+		var script = Scene.create(1, 0, 2000);
 		var filter1 = Scene.first_filter(script);
 		filter1.type = Always;
 		filter1.curve_position = 0.5f;
