@@ -41,9 +41,10 @@ public partial class terraincomposer_save : MonoBehaviour {
     }
 
     public virtual void terrain_reset_heightmap(terrain_class preterrain1, bool all) {
-        float[,] array = (float[,])Array.CreateInstance(typeof(float), new int[2]{preterrain1.terrain.terrainData.heightmapResolution, preterrain1.terrain.terrainData.heightmapResolution});
+        float[,] array = new float[0, 0];
         if (!all) {
             if (!((UnityEngine.Object)preterrain1.terrain)) return;
+            array = (float[,])Array.CreateInstance(typeof(float), new int[2]{preterrain1.terrain.terrainData.heightmapResolution, preterrain1.terrain.terrainData.heightmapResolution});
             preterrain1.terrain.terrainData.SetHeights(0, 0, array);
             preterrain1.color_terrain = new Color((float)0.5, (float)0.5, (float)1, (float)1);
         } else {
@@ -98,11 +99,12 @@ public partial class terraincomposer_save : MonoBehaviour {
     }
 
     public virtual void terrain_reset_grass(terrain_class preterrain1, bool all) {
-        int[,] array = (int[,])Array.CreateInstance(typeof(int), new int[2]{preterrain1.terrain.terrainData.detailResolution, preterrain1.terrain.terrainData.detailResolution});
+        int[,] array = new int[0, 0];
         int detail_index;
         detail_index = default(int);
         if (!all) {
             if (!((UnityEngine.Object)preterrain1.terrain)) return;
+            array = (int[,])Array.CreateInstance(typeof(int), new int[2]{preterrain1.terrain.terrainData.detailResolution, preterrain1.terrain.terrainData.detailResolution});
             detail_index = 0;
             while (detail_index < ((Array)preterrain1.terrain.terrainData.detailPrototypes).Length) {
                 preterrain1.terrain.terrainData.SetDetailLayer(0, 0, detail_index, array);

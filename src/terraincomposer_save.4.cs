@@ -335,7 +335,7 @@ public partial class terraincomposer_save : MonoBehaviour
 						count_value = 0;
 						while (count_value < current_layer.grass_output.grass.Count)
 						{
-							preterrain.grass[current_layer.grass_output.grass[count_value].prototypeindex] = preterrain.grass[current_layer.grass_output.grass[count_value].prototypeindex] - current_layer.grass_output.grass_calc[count_value];
+							preterrain.grass[current_layer.grass_output.grass[count_value].prototypeindex] = preterrain.grass[current_layer.grass_output.grass[count_value].prototypeindex] - current_layer.grass_output.grass_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value);
 							count_value++;
 						}
 					}
@@ -479,7 +479,7 @@ public partial class terraincomposer_save : MonoBehaviour
 						count_value = 0;
 						while (count_value < current_layer.grass_output.grass.Count)
 						{
-							preterrain.grass[count_value] = preterrain.grass[count_value] * (current_layer.grass_output.grass_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value));
+							preterrain.grass[current_layer.grass_output.grass[count_value].prototypeindex] = preterrain.grass[current_layer.grass_output.grass[count_value].prototypeindex] * (current_layer.grass_output.grass_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value));
 							count_value++;
 						}
 					}
@@ -537,7 +537,7 @@ public partial class terraincomposer_save : MonoBehaviour
 						{
 							if (current_layer.grass_output.grass_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value) != 0f)
 							{
-								preterrain.grass[count_value] = preterrain.grass[count_value] / current_layer.grass_output.grass_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value);
+								preterrain.grass[current_layer.grass_output.grass[count_value].prototypeindex] = preterrain.grass[current_layer.grass_output.grass[count_value].prototypeindex] / (current_layer.grass_output.grass_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value));
 							}
 							count_value++;
 						}
@@ -582,7 +582,7 @@ public partial class terraincomposer_save : MonoBehaviour
 						count_value = 0;
 						while (count_value < current_layer.grass_output.grass.Count)
 						{
-							preterrain.grass[count_value] = preterrain.grass[count_value] + current_layer.grass_output.grass_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value) / current_layer.prefilter.filter_index.Count;
+							preterrain.grass[current_layer.grass_output.grass[count_value].prototypeindex] = preterrain.grass[current_layer.grass_output.grass[count_value].prototypeindex] + current_layer.grass_output.grass_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value) / current_layer.prefilter.filter_index.Count;
 							count_value++;
 						}
 					}
@@ -626,7 +626,7 @@ public partial class terraincomposer_save : MonoBehaviour
 						count_value = 0;
 						while (count_value < current_layer.grass_output.grass.Count)
 						{
-							preterrain.grass[count_value] = Mathf.Abs(preterrain.grass[count_value] - current_layer.grass_output.grass_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value));
+							preterrain.grass[current_layer.grass_output.grass[count_value].prototypeindex] = Mathf.Abs(preterrain.grass[current_layer.grass_output.grass[count_value].prototypeindex] - current_layer.grass_output.grass_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value));
 							count_value++;
 						}
 					}
@@ -672,7 +672,7 @@ public partial class terraincomposer_save : MonoBehaviour
 							count_value = 0;
 							while (count_value < current_layer.grass_output.grass.Count)
 							{
-								preterrain.grass[count_value] = current_layer.grass_output.grass_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value);
+								preterrain.grass[current_layer.grass_output.grass[count_value].prototypeindex] = current_layer.grass_output.grass_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value);
 								count_value++;
 							}
 						}
@@ -719,7 +719,7 @@ public partial class terraincomposer_save : MonoBehaviour
 							count_value = 0;
 							while (count_value < current_layer.grass_output.grass.Count)
 							{
-								preterrain.grass[count_value] = current_layer.grass_output.grass_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value);
+								preterrain.grass[current_layer.grass_output.grass[count_value].prototypeindex] = current_layer.grass_output.grass_calc[count_value] * (current_layer.strength * filter.strength * subfilter_value);
 								count_value++;
 							}
 						}

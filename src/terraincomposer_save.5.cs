@@ -126,7 +126,7 @@ public partial class terraincomposer_save : MonoBehaviour
 							preimage.output_pos = output;
 							preimage.output = true;
 						}
-						else if (preimage.precolor_range.color_range[count_color_range].invert)
+						else if (preimage.precolor_range.color_range[count_color_range].invert && preimage.precolor_range.color_range[count_color_range].color_start != preimage1)
 						{
 							preimage.output_pos = output;
 							preimage.output = true;
@@ -899,7 +899,7 @@ public partial class terraincomposer_save : MonoBehaviour
 						{
 							for (int subimage_count = 0; subimage_count < subfilter_class1.preimage.image.Count; subimage_count++)
 							{
-								if (subfilter_class1.preimage.image != null)
+								if (subfilter_class1.preimage.image[subimage_count] != null)
 									Resources.UnloadAsset(subfilter_class1.preimage.image[subimage_count]);
 							}
 						}

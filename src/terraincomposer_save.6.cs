@@ -85,6 +85,7 @@ public partial class terraincomposer_save : MonoBehaviour {
 		if (!object_output.search_object) return false;
 
 		Transform[] children = object_output.search_object.GetComponentsInChildren<Transform>();
+		if (children.Length < 2) return false;
 		string last_name = null;
 		add_object(object_output, object_output.@object.Count);
 		object_output.@object[object_output.@object.Count - 1].object1 = children[1].gameObject;

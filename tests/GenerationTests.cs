@@ -379,4 +379,14 @@ public class GenerationTests
 		script.slice_tool_active = mistake == -6;
 		Assert.Equal(mistake, Scene.generate(script));
 	}
+
+	[Fact]
+	public void inverted_one_color_range_leaves_out_its_color() {
+		var script = Scene.create();
+		var filter1 = first(script, Image, true);
+		filter1.preimage.precolor_range.color_range.Add(new color_range_class { color_start = new Color(0, 0, 0, 0), one_color = true, invert = true, output = 0.7f });
+		filter1.preimage.precolor_range.color_range_value.add_value(0, 50);
+		generate(script);
+		for (int x = 0; x < 33; x++) Assert.Equal(x < 16 ? 0 : 0.7f, height(script, x, 10), 3);
+	}
 }

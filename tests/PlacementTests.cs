@@ -257,4 +257,37 @@ public class PlacementTests
 		output.search_object = null;
 		Assert.False(script.set_auto_object(output));
 	}
+
+	// the entry of prototype 1 gets 0.5 from an Always add filter, then 0.5 * strength from a second filter
+	[Theory]
+	[InlineData(condition_output_enum.subtract, 0.5f, 25)]
+	[InlineData(condition_output_enum.multiply, 0.5f, 12)]
+	[InlineData(condition_output_enum.devide, 0.5f, 200)]
+	[InlineData(condition_output_enum.average, 0.5f, 62)]
+	[InlineData(condition_output_enum.difference, 0.5f, 25)]
+	[InlineData(condition_output_enum.max, 0.75f, 37)]
+	[InlineData(condition_output_enum.min, 0.5f, 25)]
+	public void grass_filter_outputs_change_the_entry_prototype_by_strength(condition_output_enum output, float strength, int density) {
+		terraincomposer_save script = Scene.create();
+		TerrainData data0 = script.terrains[0].terrain.terrainData;
+		data0.detailPrototypes = new DetailPrototype[] { new DetailPrototype(), new DetailPrototype() };
+		script.set_all_terrain_details(script.terrains[0]);
+		layer_class layer1 = layer(script, layer_output_enum.grass, condition_type_enum.Always);
+		script.add_filter(1, layer1.prefilter);
+		filter_class filter1 = script.filter[layer1.prefilter.filter_index[1]];
+		filter1.type = condition_type_enum.Always;
+		filter1.curve_position = 0.8f;
+		filter1.output = output;
+		filter1.strength = strength;
+		layer1.grass_output.grass.Add(new grass_class { prototypeindex = 1 });
+		layer1.grass_output.grass_calc.Add(0);
+		layer1.grass_output.curves.Add(new animation_curve_class());
+		layer1.grass_output.grass_value.add_value(0, 50);
+		script.settings.grass_density = 100;
+		script.grass_output = true;
+		Assert.Equal(1, Scene.generate(script));
+		int resolution = data0.detailResolution;
+		Assert.All(data0.GetDetailLayer(0, 0, resolution, resolution, 0).Cast<int>(), d => Assert.Equal(0, d));
+		Assert.All(data0.GetDetailLayer(0, 0, resolution, resolution, 1).Cast<int>(), d => Assert.Equal(density, d));
+	}
 }

@@ -290,4 +290,18 @@ public class TerrainTests
 			Assert.Equal(reset == 3 && cleared ? 0 : 4, d.GetDetailLayer(0, 0, 1, 1, 0)[0, 0]);
 		}
 	}
+
+	[Theory]
+	[InlineData(false), InlineData(true)]
+	public void resets_pass_an_unassigned_terrain(bool all) {
+		var s = Scene.create(2);
+		data(s, 1).SetHeights(0, 0, new float[,] { { 0.5f } });
+		data(s, 1).detailPrototypes = new[] { new DetailPrototype() };
+		data(s, 1).SetDetailLayer(0, 0, 0, new int[,] { { 4 } });
+		s.terrains[0].terrain = null;
+		s.terrain_reset_heightmap(s.terrains[0], all);
+		s.terrain_reset_grass(s.terrains[0], all);
+		Assert.Equal(all ? 0 : 300, data(s, 1).GetHeight(0, 0), 2);
+		Assert.Equal(all ? 0 : 4, data(s, 1).GetDetailLayer(0, 0, 1, 1, 0)[0, 0]);
+	}
 }
