@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Boo.Lang.Runtime;
 using UnityEngine;
 
 public partial class terraincomposer_save : MonoBehaviour {
@@ -9,14 +8,14 @@ public partial class terraincomposer_save : MonoBehaviour {
         if (raw_index < 0) return;
         int raw_resolution = raw_files[raw_index].resolution;
         int byte_index = 0;
-        if (!((UnityEngine.Object)preterrain1.terrain)) return;
-        if (!((UnityEngine.Object)preterrain1.terrain.terrainData)) return;
+        if (!preterrain1.terrain) return;
+        if (!preterrain1.terrain.terrainData) return;
         if (!raw_files[raw_index].assigned) return;
         if (raw_resolution > preterrain1.terrain.terrainData.heightmapResolution) {
-            Debug.Log((object)(RuntimeServices.op_Addition((object)RuntimeServices.op_Addition((object)RuntimeServices.op_Addition((object)RuntimeServices.op_Addition((object)RuntimeServices.op_Addition((object)RuntimeServices.op_Addition((object)"The resolution of ", (object)((UnityEngine.Object)preterrain1.terrain).name), (object)" is "), (object)preterrain1.terrain.terrainData.heightmapResolution), (object)", the Raw File resolution is "), (object)raw_resolution), (object)". The Terrain resolution needs to be the same or higher...")));
+            Debug.Log("The resolution of " + preterrain1.terrain.name + " is " + preterrain1.terrain.terrainData.heightmapResolution + ", the Raw File resolution is " + raw_resolution + ". The Terrain resolution needs to be the same or higher...");
             return;
         }
-        preterrain1.heights = (float[,])Array.CreateInstance(typeof(float), new int[2]{raw_resolution, raw_resolution});
+        preterrain1.heights = new float[raw_resolution, raw_resolution];
         raw_files[raw_index].bytes = File.ReadAllBytes(raw_files[raw_index].file);
         if (raw_files[raw_index].mode == raw_mode_enum.Mac) {
             for (int x = 0; x < raw_resolution; x++) {
@@ -35,7 +34,7 @@ public partial class terraincomposer_save : MonoBehaviour {
         preterrain1.terrain.terrainData.SetHeights(0, 0, preterrain1.heights);
         raw_files[raw_index].bytes = new byte[0];
         if (preterrain1.color_terrain[0] < 1.5f) {
-            preterrain1.color_terrain = preterrain1.color_terrain + new Color((float)0.5, (float)0.5, (float)1, (float)0.5);
+            preterrain1.color_terrain = preterrain1.color_terrain + new Color(0.5f, 0.5f, 1, 0.5f);
         }
         return;
     }
@@ -43,30 +42,30 @@ public partial class terraincomposer_save : MonoBehaviour {
     public virtual void terrain_reset_heightmap(terrain_class preterrain1, bool all) {
         float[,] array = new float[0, 0];
         if (!all) {
-            if (!((UnityEngine.Object)preterrain1.terrain)) return;
-            array = (float[,])Array.CreateInstance(typeof(float), new int[2]{preterrain1.terrain.terrainData.heightmapResolution, preterrain1.terrain.terrainData.heightmapResolution});
+            if (!preterrain1.terrain) return;
+            array = new float[preterrain1.terrain.terrainData.heightmapResolution, preterrain1.terrain.terrainData.heightmapResolution];
             preterrain1.terrain.terrainData.SetHeights(0, 0, array);
-            preterrain1.color_terrain = new Color((float)0.5, (float)0.5, (float)1, (float)1);
+            preterrain1.color_terrain = new Color(0.5f, 0.5f, 1, 1);
         } else {
             for (int i = 0; i < terrains.Count; i++) {
-                if (!((UnityEngine.Object)terrains[i].terrain)) {
+                if (!terrains[i].terrain) {
                     continue;
                 }
-                if ((float)terrains[i].terrain.terrainData.heightmapResolution != Mathf.Sqrt((float)array.Length)) array = (float[,])Array.CreateInstance(typeof(float), new int[2]{terrains[i].terrain.terrainData.heightmapResolution, terrains[i].terrain.terrainData.heightmapResolution});
+                if (terrains[i].terrain.terrainData.heightmapResolution != Mathf.Sqrt(array.Length)) array = new float[terrains[i].terrain.terrainData.heightmapResolution, terrains[i].terrain.terrainData.heightmapResolution];
                 terrains[i].terrain.terrainData.SetHeights(0, 0, array);
-                terrains[i].color_terrain = new Color((float)0.5, (float)0.5, (float)1, (float)1);
+                terrains[i].color_terrain = new Color(0.5f, 0.5f, 1, 1);
             }
         }
     }
 
     public virtual void terrain_reset_splat(terrain_class preterrain1) {
-        if (!((UnityEngine.Object)preterrain1.terrain)) return;
-        if (((Array)preterrain1.splat_alpha).Length > 0) texture_fill(preterrain1.splat_alpha[0], new Color((float)1, (float)0, (float)0, (float)0), true);
-        if (((Array)preterrain1.splat_alpha).Length > 1) {
-            for (int i = 1; i < ((Array)preterrain1.splat_alpha).Length; i++) texture_fill(preterrain1.splat_alpha[i], new Color((float)0, (float)0, (float)0, (float)0), true);
+        if (!preterrain1.terrain) return;
+        if (preterrain1.splat_alpha.Length > 0) texture_fill(preterrain1.splat_alpha[0], new Color(1, 0, 0, 0), true);
+        if (preterrain1.splat_alpha.Length > 1) {
+            for (int i = 1; i < preterrain1.splat_alpha.Length; i++) texture_fill(preterrain1.splat_alpha[i], new Color(0, 0, 0, 0), true);
         }
         preterrain1.terrain.terrainData.SetAlphamaps(0, 0, preterrain1.terrain.terrainData.GetAlphamaps(0, 0, 1, 1));
-        preterrain1.color_terrain = new Color((float)0.5, (float)0.5, (float)1, (float)1);
+        preterrain1.color_terrain = new Color(0.5f, 0.5f, 1, 1);
     }
 
     public virtual void terrain_all_reset_splat() {
@@ -74,8 +73,8 @@ public partial class terraincomposer_save : MonoBehaviour {
     }
 
     public virtual void texture_fill(Texture2D texture, Color color, bool apply) {
-        int width = ((Texture)texture).width;
-        int height = ((Texture)texture).height;
+        int width = texture.width;
+        int height = texture.height;
         for (int i = 0; i < height; i++) {
             for (int j = 0; j < width; j++) texture.SetPixel(j, i, color);
         }
@@ -84,16 +83,16 @@ public partial class terraincomposer_save : MonoBehaviour {
 
     public virtual void terrain_reset_trees(terrain_class preterrain1, bool all) {
         if (!all) {
-            if (!((UnityEngine.Object)preterrain1.terrain)) return;
+            if (!preterrain1.terrain) return;
             preterrain1.terrain.terrainData.treeInstances = new TreeInstance[0];
-            preterrain1.color_terrain = new Color((float)0.5, (float)0.5, (float)1, (float)1);
+            preterrain1.color_terrain = new Color(0.5f, 0.5f, 1, 1);
         } else {
             for (int i = 0; i < terrains.Count; i++) {
-                if (!((UnityEngine.Object)terrains[i].terrain)) {
+                if (!terrains[i].terrain) {
                     continue;
                 }
                 terrains[i].terrain.terrainData.treeInstances = new TreeInstance[0];
-                terrains[i].color_terrain = new Color((float)0.5, (float)0.5, (float)1, (float)1);
+                terrains[i].color_terrain = new Color(0.5f, 0.5f, 1, 1);
             }
         }
     }
@@ -101,35 +100,34 @@ public partial class terraincomposer_save : MonoBehaviour {
     public virtual void terrain_reset_grass(terrain_class preterrain1, bool all) {
         int[,] array = new int[0, 0];
         int detail_index;
-        detail_index = default(int);
         if (!all) {
-            if (!((UnityEngine.Object)preterrain1.terrain)) return;
-            array = (int[,])Array.CreateInstance(typeof(int), new int[2]{preterrain1.terrain.terrainData.detailResolution, preterrain1.terrain.terrainData.detailResolution});
+            if (!preterrain1.terrain) return;
+            array = new int[preterrain1.terrain.terrainData.detailResolution, preterrain1.terrain.terrainData.detailResolution];
             detail_index = 0;
-            while (detail_index < ((Array)preterrain1.terrain.terrainData.detailPrototypes).Length) {
+            while (detail_index < preterrain1.terrain.terrainData.detailPrototypes.Length) {
                 preterrain1.terrain.terrainData.SetDetailLayer(0, 0, detail_index, array);
                 detail_index++;
             }
-            preterrain1.color_terrain = new Color((float)0.5, (float)0.5, (float)1, (float)1);
+            preterrain1.color_terrain = new Color(0.5f, 0.5f, 1, 1);
         } else {
             for (int i = 0; i < terrains.Count; i++) {
-                if (!((UnityEngine.Object)terrains[i].terrain)) {
+                if (!terrains[i].terrain) {
                     continue;
                 }
-                if ((float)terrains[i].terrain.terrainData.detailResolution != Mathf.Sqrt((float)array.Length)) array = (int[,])Array.CreateInstance(typeof(int), new int[2]{terrains[i].terrain.terrainData.detailResolution, terrains[i].terrain.terrainData.detailResolution});
+                if (terrains[i].terrain.terrainData.detailResolution != Mathf.Sqrt(array.Length)) array = new int[terrains[i].terrain.terrainData.detailResolution, terrains[i].terrain.terrainData.detailResolution];
                 detail_index = 0;
-                while (detail_index < ((Array)terrains[i].terrain.terrainData.detailPrototypes).Length) {
+                while (detail_index < terrains[i].terrain.terrainData.detailPrototypes.Length) {
                     terrains[i].terrain.terrainData.SetDetailLayer(0, 0, detail_index, array);
                     detail_index++;
                 }
-                terrains[i].color_terrain = new Color((float)0.5, (float)0.5, (float)1, (float)1);
+                terrains[i].color_terrain = new Color(0.5f, 0.5f, 1, 1);
             }
         }
     }
 
     public virtual bool terrains_check_double(terrain_class preterrain) {
         bool result = false;
-        for (int i = 0; i < terrains.Count; i++) if ((UnityEngine.Object)terrains[i].terrain == (UnityEngine.Object)preterrain.terrain && (UnityEngine.Object)preterrain.terrain != (UnityEngine.Object)null && !RuntimeServices.EqualityOperator((object)terrains[i], (object)preterrain)) {
+        for (int i = 0; i < terrains.Count; i++) if (terrains[i].terrain == preterrain.terrain && preterrain.terrain != null && terrains[i] != preterrain) {
             preterrain.terrain = null;
             result = true;
         }
@@ -141,7 +139,7 @@ public partial class terraincomposer_save : MonoBehaviour {
         if (terrains.Count == 1) {
             terrains[0].tile_x = 0;
             terrains[0].tile_z = 0;
-            terrains[0].tiles = new Vector2((float)1, (float)1);
+            terrains[0].tiles = new Vector2(1, 1);
         }
         set_smooth_tool_terrain_popup();
         set_terrain_text();
@@ -153,30 +151,30 @@ public partial class terraincomposer_save : MonoBehaviour {
             GameObject terrain_object = null;
             if (terrains[i].name != string.Empty) {
                 terrain_object = GameObject.Find(terrains[i].name);
-                if ((bool)terrain_object) terrains[i].terrain = (Terrain)terrain_object.GetComponent(typeof(Terrain));
+                if (terrain_object) terrains[i].terrain = (Terrain)terrain_object.GetComponent(typeof(Terrain));
             }
         }
         for (int j = 0; j < prelayers.Count; j++) {
             for (int k = 0; k < prelayers[j].layer.Count; k++) {
                 for (int l = 0; l < prelayers[j].layer[k].object_output.@object.Count; l++) {
                     object_class object_entry = prelayers[j].layer[k].object_output.@object[l];
-                    if (object_entry.name != string.Empty && !(bool)object_entry.object1) object_entry.object1 = GameObject.Find(object_entry.name);
-                    if (!(object_entry.parent_name != string.Empty) || (bool)object_entry.parent) continue;
+                    if (object_entry.name != string.Empty && !object_entry.object1) object_entry.object1 = GameObject.Find(object_entry.name);
+                    if (object_entry.parent_name == string.Empty || object_entry.parent) continue;
                     parent_object = GameObject.Find(object_entry.parent_name);
-                    if ((bool)parent_object) object_entry.parent = parent_object.transform;
+                    if (parent_object) object_entry.parent = parent_object.transform;
                 }
             }
         }
     }
 
     public virtual void set_references() {
-        for (int i = 0; i < terrains.Count; i++) if ((bool)terrains[i].terrain) terrains[i].name = ((UnityEngine.Object)terrains[i].terrain).name;
+        for (int i = 0; i < terrains.Count; i++) if (terrains[i].terrain) terrains[i].name = terrains[i].terrain.name;
         for (int j = 0; j < prelayers.Count; j++) {
             for (int k = 0; k < prelayers[j].layer.Count; k++) {
                 for (int l = 0; l < prelayers[j].layer[k].object_output.@object.Count; l++) {
                     object_class object_entry = prelayers[j].layer[k].object_output.@object[l];
-                    if ((bool)object_entry.object1) object_entry.name = ((UnityEngine.Object)object_entry.object1).name;
-                    if ((bool)object_entry.parent) object_entry.parent_name = ((UnityEngine.Object)object_entry.parent).name;
+                    if (object_entry.object1) object_entry.name = object_entry.object1.name;
+                    if (object_entry.parent) object_entry.parent_name = object_entry.parent.name;
                 }
             }
         }
@@ -185,7 +183,6 @@ public partial class terraincomposer_save : MonoBehaviour {
     public virtual float calc_color_pos(Color color, Color color_start, Color color_end) {
         Color color_swap = color_start;
         Color color_range;
-        color_range = default(Color);
         if (!(color_start.r <= color_end.r)) {
             color_start.r = color_end.r;
             color_end.r = color_swap.r;
@@ -201,10 +198,10 @@ public partial class terraincomposer_save : MonoBehaviour {
         color_range = color_end - color_start;
         color -= color_start;
         float result;
-        if (color.r < (float)0 || color.g < (float)0 || !(color.b >= (float)0)) result = (float)0; else if (color.r > color_range.r || color.g > color_range.g || !(color.b <= color_range.b)) result = (float)0; else {
+        if (color.r < 0 || color.g < 0 || !(color.b >= 0)) result = 0; else if (color.r > color_range.r || color.g > color_range.g || !(color.b <= color_range.b)) result = 0; else {
             float range_sum = color_range.r + color_range.g + color_range.b;
             float color_sum = color.r + color.g + color.b;
-            result = ((!(range_sum == (float)0)) ? (color_sum / range_sum) : ((float)1));
+            result = range_sum != 0 ? color_sum / range_sum : 1;
         }
         return result;
     }
@@ -227,15 +224,14 @@ public partial class terraincomposer_save : MonoBehaviour {
     }
 
     public virtual Color random_color_from_range(Color color_start, Color color_end) {
-        Color result;
-        result = default(Color);
-        AnimationCurve animationCurve = AnimationCurve.Linear((float)0, color_start.r, (float)1, color_end.r);
-        AnimationCurve animationCurve2 = AnimationCurve.Linear((float)0, color_start.g, (float)1, color_end.g);
-        AnimationCurve animationCurve3 = AnimationCurve.Linear((float)0, color_start.b, (float)1, color_end.b);
-        float time = UnityEngine.Random.Range((float)0, (float)1);
-        result.r = animationCurve.Evaluate(time);
-        result.g = animationCurve2.Evaluate(time);
-        result.b = animationCurve3.Evaluate(time);
+        Color result = default(Color);
+        AnimationCurve curve_red = AnimationCurve.Linear(0, color_start.r, 1, color_end.r);
+        AnimationCurve curve_green = AnimationCurve.Linear(0, color_start.g, 1, color_end.g);
+        AnimationCurve curve_blue = AnimationCurve.Linear(0, color_start.b, 1, color_end.b);
+        float time = UnityEngine.Random.Range(0f, 1f);
+        result.r = curve_red.Evaluate(time);
+        result.g = curve_green.Evaluate(time);
+        result.b = curve_blue.Evaluate(time);
         return result;
     }
 
@@ -243,15 +239,15 @@ public partial class terraincomposer_save : MonoBehaviour {
         value *= 65535f;
         ushort value16 = (ushort)value;
         byte_hi = value16 >> 8;
-        byte_lo = (int)value16 - (byte_hi << 8);
+        byte_lo = value16 - (byte_hi << 8);
     }
 
     public virtual void convert_24to8_bit(float value) {
         value *= 8388608f;
         uint value24 = (uint)value;
         byte_hi2 = (int)(value24 >> 16);
-        byte_hi = (int)((long)(int)value24 - (long)(byte_hi2 << 16) >> 8);
-        byte_lo = (int)((long)(int)value24 - (long)(byte_hi2 << 16) - (byte_hi << 8));
+        byte_hi = ((int)value24 - (byte_hi2 << 16)) >> 8;
+        byte_lo = (int)value24 - (byte_hi2 << 16) - (byte_hi << 8);
     }
 
     public virtual int export_meshcapture() {
@@ -265,17 +261,12 @@ public partial class terraincomposer_save : MonoBehaviour {
         Transform mesh_transform;
         Color[] background_pixels;
         Color[] clear_pixels;
-        if (!(bool)meshcapture_tool_object) return -1;
+        if (!meshcapture_tool_object) return -1;
         mesh_filters = meshcapture_tool_object.GetComponentsInChildren<MeshFilter>();
-        vertices = null;
         texture = new Texture2D(meshcapture_tool_image_width, meshcapture_tool_image_height);
         points = new Vector3[3];
-        triangles = null;
-        mesh = null;
-        pivot_position = default(Vector3);
-        mesh_transform = null;
-        ((Texture)texture).wrapMode = TextureWrapMode.Clamp;
-        if ((bool)meshcapture_tool_pivot) pivot_position = meshcapture_tool_pivot.position; else pivot_position = meshcapture_tool_object.transform.position;
+        texture.wrapMode = TextureWrapMode.Clamp;
+        if (meshcapture_tool_pivot) pivot_position = meshcapture_tool_pivot.position; else pivot_position = meshcapture_tool_object.transform.position;
         if (mesh_filters != null) {
             background_pixels = new Color[meshcapture_tool_image_width * meshcapture_tool_image_height];
             for (int j = 0; j < background_pixels.Length; j++) {
@@ -283,15 +274,15 @@ public partial class terraincomposer_save : MonoBehaviour {
             }
             texture.SetPixels(background_pixels);
             for (int k = 0; k < mesh_filters.Length; k++) {
-                mesh = ((MeshFilter)((Component)mesh_filters[k]).GetComponent(typeof(MeshFilter))).sharedMesh;
-                if (!(bool)mesh) {
+                mesh = ((MeshFilter)mesh_filters[k].GetComponent(typeof(MeshFilter))).sharedMesh;
+                if (!mesh) {
                     continue;
                 }
                 vertices = mesh.vertices;
                 triangles = mesh.triangles;
-                mesh_transform = ((Component)mesh_filters[k]).gameObject.transform;
+                mesh_transform = mesh_filters[k].gameObject.transform;
                 Vector3[] normals = mesh.normals;
-                for (int i = 0; i < ((Array)triangles).Length / 3; i++) {
+                for (int i = 0; i < triangles.Length / 3; i++) {
                     int index0 = triangles[i * 3];
                     int index1 = triangles[i * 3 + 1];
                     int index2 = triangles[i * 3 + 2];
@@ -302,9 +293,9 @@ public partial class terraincomposer_save : MonoBehaviour {
                     normal.Normalize();
                     color1 = meshcapture_tool_color;
                     if (meshcapture_tool_shadows) {
-                        color1.r = Mathf.Abs((normal.x + normal.y + normal.z) / (float)3);
-                        color1.g = Mathf.Abs((normal.x + normal.y + normal.z) / (float)3);
-                        color1.b = Mathf.Abs((normal.x + normal.y + normal.z) / (float)3);
+                        color1.r = Mathf.Abs((normal.x + normal.y + normal.z) / 3);
+                        color1.g = Mathf.Abs((normal.x + normal.y + normal.z) / 3);
+                        color1.b = Mathf.Abs((normal.x + normal.y + normal.z) / 3);
                         color1.r = color1.r * meshcapture_tool_color.r;
                         color1.g = color1.g * meshcapture_tool_color.g;
                         color1.b = color1.b * meshcapture_tool_color.b;
@@ -327,27 +318,26 @@ public partial class terraincomposer_save : MonoBehaviour {
                     points[2].x += meshcapture_tool_image_width / 2;
                     points[2].z += meshcapture_tool_image_height / 2;
                     points[2].y += meshcapture_tool_image_height / 2;
-                    float offset_x = (float)0;
+                    float offset_x = 0;
                     Line(texture, (int)(points[0].x - offset_x), (int)points[0].z, (int)(points[1].x - offset_x), (int)points[1].z, color1);
                     Line(texture, (int)(points[0].x - offset_x), (int)points[0].z, (int)(points[2].x - offset_x), (int)points[2].z, color1);
                     Line(texture, (int)(points[1].x - offset_x), (int)points[1].z, (int)(points[2].x - offset_x), (int)points[2].z, color1);
                 }
             }
             if (meshcapture_tool_save_scale) {
-                Color color = convert_float_to_color(meshcapture_tool_scale);
-                Color color2 = default(Color);
-                color2 = texture.GetPixel(0, 0);
-                color2[3] = color[0];
-                texture.SetPixel(0, 0, color2);
-                color2 = texture.GetPixel(1, 0);
-                color2[3] = color[1];
-                texture.SetPixel(1, 0, color2);
-                color2 = texture.GetPixel(2, 0);
-                color2[3] = color[2];
-                texture.SetPixel(2, 0, color2);
-                color2 = texture.GetPixel(3, 0);
-                color2[3] = color[3];
-                texture.SetPixel(3, 0, color2);
+                Color scale_color = convert_float_to_color(meshcapture_tool_scale);
+                Color pixel = texture.GetPixel(0, 0);
+                pixel[3] = scale_color[0];
+                texture.SetPixel(0, 0, pixel);
+                pixel = texture.GetPixel(1, 0);
+                pixel[3] = scale_color[1];
+                texture.SetPixel(1, 0, pixel);
+                pixel = texture.GetPixel(2, 0);
+                pixel[3] = scale_color[2];
+                texture.SetPixel(2, 0, pixel);
+                pixel = texture.GetPixel(3, 0);
+                pixel[3] = scale_color[3];
+                texture.SetPixel(3, 0, pixel);
             }
             texture.Apply();
             export_texture_to_file(export_path, export_file, texture);
@@ -356,7 +346,7 @@ public partial class terraincomposer_save : MonoBehaviour {
         texture.Resize(1, 1);
         texture.SetPixels(clear_pixels);
         texture.Apply();
-        UnityEngine.Object.DestroyImmediate((UnityEngine.Object)texture);
+        DestroyImmediate(texture);
         return 1;
     }
 
@@ -403,10 +393,10 @@ public partial class terraincomposer_save : MonoBehaviour {
     }
 
     public virtual void texture_fill_color(Texture2D texture1, Color color) {
-        float pixel_count = (float)((Texture)texture1).width * (float)((Texture)texture1).height;
-        Color[] pixels = new Color[(int)pixel_count];
+        int pixel_count = texture1.width * texture1.height;
+        Color[] pixels = new Color[pixel_count];
         for (int i = 0; i < pixels.Length; i++) pixels[i] = color;
-        texture1.SetPixels(0, 0, ((Texture)texture1).width, ((Texture)texture1).height, pixels);
+        texture1.SetPixels(0, 0, texture1.width, texture1.height, pixels);
     }
 
     public virtual void tree_placed_reset() {
@@ -419,8 +409,8 @@ public partial class terraincomposer_save : MonoBehaviour {
         if (heightmap_output && !color_output && !splat_output && !tree_output && !grass_output && !object_output) only_heightmap = true;
         prelayer = prelayers[0];
         UnityEngine.Random.seed = 10;
-        if (settings.resolution_density) settings.resolution_density_conversion = (float)1 / (settings.resolution_density_min * (float)1);
-        if (slice_tool_active && !(bool)slice_tool_terrain) return -6;
+        if (settings.resolution_density) settings.resolution_density_conversion = 1 / settings.resolution_density_min;
+        if (slice_tool_active && !slice_tool_terrain) return -6;
         prelayer.count_terrain = 0;
         generate_world_mode = prelayers[0].prearea.active;
         int old_index = 0;
@@ -428,10 +418,10 @@ public partial class terraincomposer_save : MonoBehaviour {
             terrains[i].index = i;
             terrains[i].index_old = old_index;
             old_index++;
-            if (!(bool)terrains[i].terrain) {
+            if (!terrains[i].terrain) {
                 terrains.RemoveAt(i);
                 i--;
-            } else if (!(bool)terrains[i].terrain.terrainData) {
+            } else if (!terrains[i].terrain.terrainData) {
                 terrains.RemoveAt(i);
                 i--;
             }
@@ -444,23 +434,23 @@ public partial class terraincomposer_save : MonoBehaviour {
             set_area_resolution(terrains[j], terrains[j].prearea);
             terrains[j].prearea.round_area_to_step(terrains[j].prearea.area);
             terrains[j].prearea.area_old = terrains[j].prearea.area;
-            terrains[j].prearea.area.x += ((Component)terrains[j].terrain).transform.position.x;
-            terrains[j].prearea.area.y += ((Component)terrains[j].terrain).transform.position.z;
-            terrains[j].prearea.area.xMax += terrains[j].prearea.step.x / (float)2;
-            terrains[j].prearea.area.yMin -= terrains[j].prearea.step.y / (float)2;
+            terrains[j].prearea.area.x += terrains[j].terrain.transform.position.x;
+            terrains[j].prearea.area.y += terrains[j].terrain.transform.position.z;
+            terrains[j].prearea.area.xMax += terrains[j].prearea.step.x / 2;
+            terrains[j].prearea.area.yMin -= terrains[j].prearea.step.y / 2;
             if (terrains[j].tree_instances.Count > 0) terrains[j].tree_instances.Clear();
-            if (heightmap_output) terrains[j].heights = (float[,])Array.CreateInstance(typeof(float), new int[2]{terrains[j].terrain.terrainData.heightmapResolution, terrains[j].terrain.terrainData.heightmapResolution});
+            if (heightmap_output) terrains[j].heights = new float[terrains[j].terrain.terrainData.heightmapResolution, terrains[j].terrain.terrainData.heightmapResolution];
             if (color_output) {
-                terrains[j].splat_length = ((Array)terrains[j].terrain.terrainData.splatPrototypes).Length;
+                terrains[j].splat_length = terrains[j].terrain.terrainData.splatPrototypes.Length;
                 if (terrains[j].splat_length < 3) {
                     set_terrain_splat_textures(terrains[j], terrains[j]);
                     check_synchronous_terrain_splat_textures(terrains[j]);
                 }
                 get_terrain_settings(terrains[j], "(spl)");
                 terrains[j].splat = new float[terrains[j].splat_length];
-                terrains[j].splat_layer = new float[(int)(Mathf.Ceil((float)terrains[j].splat_length / (float)4) * (float)4)];
+                terrains[j].splat_layer = new float[(int)(Mathf.Ceil(terrains[j].splat_length / 4f) * 4)];
             } else if (splat_output) {
-                terrains[j].splat_length = ((Array)terrains[j].terrain.terrainData.splatPrototypes).Length;
+                terrains[j].splat_length = terrains[j].terrain.terrainData.splatPrototypes.Length;
                 if (terrains[j].splat_length == 0 && (color_output || splat_output)) {
                     preterrain = terrains[j];
                     return -3;
@@ -474,19 +464,19 @@ public partial class terraincomposer_save : MonoBehaviour {
                     return -7;
                 }
                 terrains[j].splat = new float[terrains[j].splat_length];
-                terrains[j].splat_layer = new float[(int)(Mathf.Ceil((float)terrains[j].splat_length / (float)4) * (float)4)];
+                terrains[j].splat_layer = new float[(int)(Mathf.Ceil(terrains[j].splat_length / 4f) * 4)];
             }
             if (!grass_output) continue;
-            terrains[j].grass_detail = new detail_class[((Array)terrains[j].terrain.terrainData.detailPrototypes).Length];
-            if (((Array)terrains[j].terrain.terrainData.detailPrototypes).Length < ((Array)terrains[0].terrain.terrainData.detailPrototypes).Length) {
+            terrains[j].grass_detail = new detail_class[terrains[j].terrain.terrainData.detailPrototypes.Length];
+            if (terrains[j].terrain.terrainData.detailPrototypes.Length < terrains[0].terrain.terrainData.detailPrototypes.Length) {
                 preterrain = terrains[j];
                 return -8;
             }
-            for (int k = 0; k < ((Array)terrains[j].grass_detail).Length; k++) {
+            for (int k = 0; k < terrains[j].grass_detail.Length; k++) {
                 terrains[j].grass_detail[k] = new detail_class();
-                terrains[j].grass_detail[k].detail = (int[,])Array.CreateInstance(typeof(int), new int[2]{(int)terrains[j].detail_resolution, (int)terrains[j].detail_resolution});
+                terrains[j].grass_detail[k].detail = new int[(int)terrains[j].detail_resolution, (int)terrains[j].detail_resolution];
             }
-            terrains[j].grass = new float[((Array)terrains[j].terrain.terrainData.detailPrototypes).Length];
+            terrains[j].grass = new float[terrains[j].terrain.terrainData.detailPrototypes.Length];
         }
         if (terrains.Count == 0) return -2;
         generate_pause = false;
@@ -539,8 +529,8 @@ public partial class terraincomposer_save : MonoBehaviour {
         prelayer.y = prelayer.prearea.area.yMax;
         select_image_prelayer();
         if (button_export) {
-            if (heightmap_output) export_bytes = new byte[(int)(Mathf.Pow((float)preterrain.terrain.terrainData.heightmapResolution, (float)2) * (float)2)];
-            if (!(bool)(UnityEngine.Object)export_texture) export_texture = new Texture2D(1, 1);
+            if (heightmap_output) export_bytes = new byte[(int)(Mathf.Pow(preterrain.terrain.terrainData.heightmapResolution, 2) * 2)];
+            if (!export_texture) export_texture = new Texture2D(1, 1);
             export_texture.Resize((int)preterrain.prearea.resolution, (int)preterrain.prearea.resolution, TextureFormat.RGB24, false);
             texture_fill_color(export_texture, Color.black);
             export_texture.Apply();
