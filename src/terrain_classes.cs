@@ -145,11 +145,7 @@ public class detailPrototype_class
 	public bool foldout;
 }
 
-public class DetailPrototype2
+public class detail_class
 {
 	public int[,] detail;
-}
-
-public class detail_class : DetailPrototype2
-{
 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Boo.Lang.Runtime;
 
 public partial class terraincomposer_save : MonoBehaviour
 {
@@ -22,7 +21,7 @@ public partial class terraincomposer_save : MonoBehaviour
 					}
 					
 					prelayer_stack.RemoveAt(prelayer_stack.Count - 1);
-					prelayer = (prelayers[(prelayer_stack[prelayer_stack.Count - 1])] as prelayer_class);
+					prelayer = prelayers[prelayer_stack[prelayer_stack.Count - 1]];
 					return 0;
 				}
 				
@@ -364,7 +363,7 @@ public partial class terraincomposer_save : MonoBehaviour
 							
 							if (tree_index > current_layer.tree_output.tree.Count - 1)
 							{
-								tree_index = (int)(current_layer.tree_output.tree.Count - 1);
+								tree_index = current_layer.tree_output.tree.Count - 1;
 							}
 							
 							
@@ -491,7 +490,7 @@ public partial class terraincomposer_save : MonoBehaviour
 									
 									if (color_index > treeClass.precolor_range.color_range.Count - 1)
 									{
-										color_index = (int)(treeClass.precolor_range.color_range.Count - 1);
+										color_index = treeClass.precolor_range.color_range.Count - 1;
 									}
 									
 									color_range_class colorRange = treeClass.precolor_range.color_range[color_index];
@@ -523,7 +522,7 @@ public partial class terraincomposer_save : MonoBehaviour
 									
 									for (; grass_index < preterrain.grass.Length; grass_index++)
 									{
-										(preterrain.grass_detail[grass_index] as DetailPrototype2).detail[detailmap_y, detailmap_x] = (int)((preterrain.grass_detail[grass_index] as DetailPrototype2).detail[detailmap_y, detailmap_x] + preterrain.grass[grass_index] * settings.grass_density / (prelayer3.prearea.resolution * settings.resolution_density_conversion * (prelayer3.prearea.resolution * settings.resolution_density_conversion)));
+										preterrain.grass_detail[grass_index].detail[detailmap_y, detailmap_x] = (int)(preterrain.grass_detail[grass_index].detail[detailmap_y, detailmap_x] + preterrain.grass[grass_index] * settings.grass_density / (prelayer3.prearea.resolution * settings.resolution_density_conversion * (prelayer3.prearea.resolution * settings.resolution_density_conversion)));
 									}
 									
 								}
@@ -533,7 +532,7 @@ public partial class terraincomposer_save : MonoBehaviour
 									
 									for (; grass_index < preterrain.grass.Length; grass_index++)
 									{
-										(preterrain.grass_detail[grass_index] as DetailPrototype2).detail[detailmap_y, detailmap_x] = (int)((preterrain.grass_detail[grass_index] as DetailPrototype2).detail[detailmap_y, detailmap_x] + preterrain.grass[grass_index] * settings.grass_density);
+										preterrain.grass_detail[grass_index].detail[detailmap_y, detailmap_x] = (int)(preterrain.grass_detail[grass_index].detail[detailmap_y, detailmap_x] + preterrain.grass[grass_index] * settings.grass_density);
 									}
 								}
 							}
@@ -587,7 +586,7 @@ public partial class terraincomposer_save : MonoBehaviour
 							
 							if (object_index > current_layer.object_output.@object.Count - 1)
 							{
-								object_index = (int)(current_layer.object_output.@object.Count - 1);
+								object_index = current_layer.object_output.@object.Count - 1;
 							}
 							
 							
@@ -825,8 +824,7 @@ public partial class terraincomposer_save : MonoBehaviour
 
 							if (place_object)
 							{
-								GameObject placed_object = null;
-								placed_object = (GameObject) Instantiate(objectClass.object1, position, Quaternion.Euler (object_rotation));
+								GameObject placed_object = (GameObject) Instantiate(objectClass.object1, position, Quaternion.Euler (object_rotation));
 								placed_object.transform.localScale = scale;
 								int material_index = 0;
 								
@@ -872,7 +870,7 @@ public partial class terraincomposer_save : MonoBehaviour
 									placed_object.transform.parent = objectClass.parent;
 								}
 								objectClass.object_material.combine_count[material_index] ++;
-								placed_object.name = ((objectClass.object1.name + "_" + objectClass.placed));
+								placed_object.name = objectClass.object1.name + "_" + objectClass.placed;
 								
 								if (current_layer.object_output.@object.Count>1)
 								{
@@ -905,7 +903,7 @@ public partial class terraincomposer_save : MonoBehaviour
 										prelayer3.break_x_value = 0;
 									}
 									prelayer_stack.Add (objectClass.prelayer_index);
-									this.prelayer = (prelayers[prelayer_stack[prelayer_stack.Count - 1]] as prelayer_class);
+									this.prelayer = prelayers[prelayer_stack[prelayer_stack.Count - 1]];
 									this.prelayer.prearea.area.x = position.x + this.prelayer.prearea.area_old.x * 2;
 									this.prelayer.prearea.area.y = position.z + this.prelayer.prearea.area_old.y * 2;
 									this.prelayer.prearea.area.width = this.prelayer.prearea.area_old.width * scale.x;
@@ -1043,7 +1041,7 @@ public partial class terraincomposer_save : MonoBehaviour
 					{
 						Color pixel = default(Color);
 						
-						int splat_count = (int)(((preterrain.splat_layer.Length + 0.0f) / (4 + 0.0f)));
+						int splat_count = preterrain.splat_layer.Length / 4;
 						
 						for (int i = 0; i < splat_count; i++)
 						{
