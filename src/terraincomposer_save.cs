@@ -1,5 +1,4 @@
 using UnityEngine;
-using Boo.Lang.Runtime;
 using System.Collections.Generic;
 using System.IO;
 using System;
@@ -7,35 +6,35 @@ using System;
 public partial class terraincomposer_save : MonoBehaviour
 {
 	public virtual void swap_tree(tree_output_class tree_output1, int tree_number1, tree_output_class tree_output2, int tree_number2) {
-		var tree_class0 = tree_output1.tree[(tree_number1)];
-		var num = tree_output1.tree_value.value[(tree_number1)];
-		var boolean_active = tree_output1.tree_value.active[(tree_number1)];
-		tree_output1.tree[(tree_number1)] = tree_output2.tree[(tree_number2)];
-		tree_output2.tree[(tree_number2)] = tree_class0;
-		if (!(tree_output1.tree[(tree_number1)].color_tree[0] >= 1.5f)) {
-			tree_output1.tree[(tree_number1)].color_tree = (tree_output1.tree[(tree_number1)].color_tree + new Color(0.5f, 0.5f, 0.5f, 0));
+		var tree_swap = tree_output1.tree[tree_number1];
+		var value_swap = tree_output1.tree_value.value[tree_number1];
+		var active_swap = tree_output1.tree_value.active[tree_number1];
+		tree_output1.tree[tree_number1] = tree_output2.tree[tree_number2];
+		tree_output2.tree[tree_number2] = tree_swap;
+		if (!(tree_output1.tree[tree_number1].color_tree[0] >= 1.5f)) {
+			tree_output1.tree[tree_number1].color_tree = tree_output1.tree[tree_number1].color_tree + new Color(0.5f, 0.5f, 0.5f, 0);
 		};
-		if (!(tree_output2.tree[(tree_number2)].color_tree[0] >= 1.5f)) {
-			tree_output2.tree[(tree_number2)].color_tree = (tree_output2.tree[(tree_number2)].color_tree + new Color(0.5f, 0.5f, 0.5f, 0));
+		if (!(tree_output2.tree[tree_number2].color_tree[0] >= 1.5f)) {
+			tree_output2.tree[tree_number2].color_tree = tree_output2.tree[tree_number2].color_tree + new Color(0.5f, 0.5f, 0.5f, 0);
 		};
-		tree_output1.tree_value.value[(tree_number1)] = tree_output2.tree_value.value[(tree_number2)];
-		tree_output2.tree_value.value[(tree_number2)] = num;
-		tree_output1.tree_value.active[(tree_number1)] = tree_output2.tree_value.active[(tree_number2)];
-		tree_output2.tree_value.active[(tree_number2)] = boolean_active;
+		tree_output1.tree_value.value[tree_number1] = tree_output2.tree_value.value[tree_number2];
+		tree_output2.tree_value.value[tree_number2] = value_swap;
+		tree_output1.tree_value.active[tree_number1] = tree_output2.tree_value.active[tree_number2];
+		tree_output2.tree_value.active[tree_number2] = active_swap;
 		tree_output1.tree_value.calc_value();
-		if (!RuntimeServices.EqualityOperator(tree_output1, tree_output2)) {
+		if (tree_output1 != tree_output2) {
 			tree_output2.tree_value.calc_value();
 		};
 	}
 
 	public virtual void add_object(object_output_class object_output, int object_number) {
-		object_output.@object.Insert((int)(object_number), (new object_class()));
+		object_output.@object.Insert(object_number, new object_class());
 		object_output.object_value.add_value(object_number, 50);
 		object_output.set_object_text();
 	}
 
 	public virtual void erase_object(object_output_class object_output, int object_number) {
-		if ((int)(object_output.@object.Count) > 0) {
+		if (object_output.@object.Count > 0) {
 			if (object_output.@object[object_number].prelayer_created) {
 				erase_prelayer(object_output.@object[object_number].prelayer_index);
 			};
@@ -46,44 +45,44 @@ public partial class terraincomposer_save : MonoBehaviour
 	}
 
 	public virtual void clear_object(object_output_class object_output) {
-		var count0 = (int)(object_output.@object.Count);
+		var count0 = object_output.@object.Count;
 		for (int i1 = 0; i1 < count0; i1++) {
-			erase_object(object_output, (int)(object_output.@object.Count - 1));
+			erase_object(object_output, object_output.@object.Count - 1);
 		};
 	}
 
 	public virtual void swap_color_range(precolor_range_class precolor_range1, int color_range_number1, precolor_range_class precolor_range2, int color_range_number2) {
-		var color_range_class0 = precolor_range1.color_range[(color_range_number1)];
-		var num = precolor_range1.color_range_value.value[(color_range_number1)];
-		var boolean_active = precolor_range1.color_range_value.active[(color_range_number1)];
-		precolor_range1.color_range[(color_range_number1)] = precolor_range2.color_range[(color_range_number2)];
-		precolor_range2.color_range[(color_range_number2)] = color_range_class0;
-		if (!(precolor_range1.color_range[(color_range_number1)].color_color_range[0] >= 1.5f)) {
-			precolor_range1.color_range[(color_range_number1)].color_color_range = (precolor_range1.color_range[(color_range_number1)].color_color_range + new Color(1, 1, 1, 1));
+		var color_range_swap = precolor_range1.color_range[color_range_number1];
+		var value_swap = precolor_range1.color_range_value.value[color_range_number1];
+		var active_swap = precolor_range1.color_range_value.active[color_range_number1];
+		precolor_range1.color_range[color_range_number1] = precolor_range2.color_range[color_range_number2];
+		precolor_range2.color_range[color_range_number2] = color_range_swap;
+		if (!(precolor_range1.color_range[color_range_number1].color_color_range[0] >= 1.5f)) {
+			precolor_range1.color_range[color_range_number1].color_color_range = precolor_range1.color_range[color_range_number1].color_color_range + new Color(1, 1, 1, 1);
 		};
-		if (!(precolor_range2.color_range[(color_range_number2)].color_color_range[0] >= 1.5f)) {
-			precolor_range2.color_range[(color_range_number2)].color_color_range = (precolor_range2.color_range[(color_range_number2)].color_color_range + new Color(1, 1, 1, 1));
+		if (!(precolor_range2.color_range[color_range_number2].color_color_range[0] >= 1.5f)) {
+			precolor_range2.color_range[color_range_number2].color_color_range = precolor_range2.color_range[color_range_number2].color_color_range + new Color(1, 1, 1, 1);
 		};
-		precolor_range1.color_range_value.value[(color_range_number1)] = precolor_range2.color_range_value.value[(color_range_number2)];
-		precolor_range2.color_range_value.value[(color_range_number2)] = num;
-		precolor_range1.color_range_value.active[(color_range_number1)] = precolor_range2.color_range_value.active[(color_range_number2)];
-		precolor_range2.color_range_value.active[(color_range_number2)] = boolean_active;
+		precolor_range1.color_range_value.value[color_range_number1] = precolor_range2.color_range_value.value[color_range_number2];
+		precolor_range2.color_range_value.value[color_range_number2] = value_swap;
+		precolor_range1.color_range_value.active[color_range_number1] = precolor_range2.color_range_value.active[color_range_number2];
+		precolor_range2.color_range_value.active[color_range_number2] = active_swap;
 		precolor_range1.color_range_value.calc_value();
 		precolor_range1.set_precolor_range_curve();
-		if (!RuntimeServices.EqualityOperator(precolor_range1, precolor_range2)) {
+		if (precolor_range1 != precolor_range2) {
 			precolor_range2.color_range_value.calc_value();
 			precolor_range2.set_precolor_range_curve();
 		};
 		if (precolor_range1.one_color) {
-			precolor_range1.color_range[(color_range_number1)].one_color = true;
+			precolor_range1.color_range[color_range_number1].one_color = true;
 		};
 		if (precolor_range2.one_color) {
-			precolor_range2.color_range[(color_range_number2)].one_color = true;
+			precolor_range2.color_range[color_range_number2].one_color = true;
 		};
 	}
 
 	public virtual void change_filters_active(prefilter_class prefilter, bool invert) {
-		var count0 = (int)(prefilter.filter_index.Count);
+		var count0 = prefilter.filter_index.Count;
 		for (int i1 = 0; i1 < count0; i1++) {
 			if (!invert) {
 				filter[prefilter.filter_index[i1]].active = prefilter.filters_active;
@@ -95,7 +94,7 @@ else {
 	}
 
 	public virtual void change_filters_foldout(prefilter_class prefilter, bool invert) {
-		var count0 = (int)(prefilter.filter_index.Count);
+		var count0 = prefilter.filter_index.Count;
 		for (int i1 = 0; i1 < count0; i1++) {
 			if (!invert) {
 				filter[prefilter.filter_index[i1]].foldout = prefilter.filters_foldout;
@@ -107,7 +106,7 @@ else {
 	}
 
 	public virtual void change_subfilters_active(presubfilter_class presubfilter, bool invert) {
-		var count0 = (int)(presubfilter.subfilter_index.Count);
+		var count0 = presubfilter.subfilter_index.Count;
 		for (int i1 = 0; i1 < count0; i1++) {
 			if (!invert) {
 				subfilter[presubfilter.subfilter_index[i1]].active = presubfilter.subfilters_active;
@@ -119,7 +118,7 @@ else {
 	}
 
 	public virtual void change_subfilters_foldout(presubfilter_class presubfilter, bool invert) {
-		var count0 = (int)(presubfilter.subfilter_index.Count);
+		var count0 = presubfilter.subfilter_index.Count;
 		for (int i1 = 0; i1 < count0; i1++) {
 			if (!invert) {
 				subfilter[presubfilter.subfilter_index[i1]].foldout = presubfilter.subfilters_foldout;
@@ -131,7 +130,7 @@ else {
 	}
 
 	public virtual void change_terrains_active(bool invert) {
-		var count0 = (int)(terrains.Count);
+		var count0 = terrains.Count;
 		for (int i1 = 0; i1 < count0; i1++) {
 			if (!invert) {
 				terrains[i1].active = terrains_active;
@@ -143,7 +142,7 @@ else {
 	}
 
 	public virtual void change_terrains_foldout(bool invert) {
-		var count0 = (int)(terrains.Count);
+		var count0 = terrains.Count;
 		for (int i1 = 0; i1 < count0; i1++) {
 			if (!invert) {
 				terrains[i1].foldout = terrains_foldout2;
@@ -155,7 +154,7 @@ else {
 	}
 
 	public virtual void change_trees_active(tree_output_class tree_output, bool invert) {
-		var count0 = (int)(tree_output.tree.Count);
+		var count0 = tree_output.tree.Count;
 		for (int i1 = 0; i1 < count0; i1++) {
 			if (!invert) {
 				tree_output.tree_value.active[i1] = tree_output.trees_active;
@@ -168,7 +167,7 @@ else {
 	}
 
 	public virtual void change_trees_foldout(tree_output_class tree_output, bool invert) {
-		var count0 = (int)(tree_output.tree.Count);
+		var count0 = tree_output.tree.Count;
 		for (int i1 = 0; i1 < count0; i1++) {
 			if (!invert) {
 				tree_output.tree[i1].foldout = tree_output.trees_foldout;
@@ -228,7 +227,7 @@ else {
 	}
 
 	public virtual void change_objects_active(object_output_class object_output, bool invert) {
-		var count0 = (int)(object_output.@object.Count);
+		var count0 = object_output.@object.Count;
 		for (int i1 = 0; i1 < count0; i1++) {
 			if (!invert) {
 				object_output.object_value.active[i1] = object_output.objects_active;
@@ -241,7 +240,7 @@ else {
 	}
 
 	public virtual void change_objects_foldout(object_output_class object_output, bool invert) {
-		var count0 = (int)(object_output.@object.Count);
+		var count0 = object_output.@object.Count;
 		for (int i1 = 0; i1 < count0; i1++) {
 			if (!invert) {
 				object_output.@object[i1].foldout = object_output.objects_foldout;
@@ -253,7 +252,7 @@ else {
 	}
 
 	public virtual void change_color_ranges_active(precolor_range_class precolor_range, bool invert) {
-		var count0 = (int)(precolor_range.color_range.Count);
+		var count0 = precolor_range.color_range.Count;
 		for (int i1 = 0; i1 < count0; i1++) {
 			if (!invert) {
 				precolor_range.color_range_value.active[i1] = precolor_range.color_ranges_active;
@@ -265,15 +264,15 @@ else {
 	}
 
 	public virtual void erase_subfilters(filter_class filter) {
-		var count0 = (int)(filter.presubfilter.subfilter_index.Count);
+		var count0 = filter.presubfilter.subfilter_index.Count;
 		for (int i1 = 0; i1 < count0; i1++) {
 			erase_subfilter(0, filter.presubfilter);
 		};
 	}
 
 	public virtual void add_subfilter(int subfilter_number, presubfilter_class presubfilter) {
-		subfilter.Add((new subfilter_class()));
-		presubfilter.subfilter_index.Insert(subfilter_number, (int)(subfilter.Count - 1));
+		subfilter.Add(new subfilter_class());
+		presubfilter.subfilter_index.Insert(subfilter_number, subfilter.Count - 1);
 		if (terrains.Count > 1) {
 			subfilter[subfilter.Count - 1].preimage.image_mode = image_mode_enum.MultiTerrain;
 		};
@@ -289,12 +288,12 @@ else {
 	}
 
 	public virtual void erase_subfilter(int subfilter_number, presubfilter_class presubfilter) {
-		if ((int)(presubfilter.subfilter_index.Count) > 0) {
-			var num = presubfilter.subfilter_index[(subfilter_number)];
-			swap_subfilter2(num, (int)(subfilter.Count - 1), false);
+		if (presubfilter.subfilter_index.Count > 0) {
+			var subfilter_index = presubfilter.subfilter_index[subfilter_number];
+			swap_subfilter2(subfilter_index, subfilter.Count - 1, false);
 			subfilter.RemoveAt(subfilter.Count - 1);
 			presubfilter.subfilter_index.RemoveAt(subfilter_number);
-			relink_subfilter_index(num);
+			relink_subfilter_index(subfilter_index);
 			presubfilter.set_subfilter_text(presubfilter.subfilter_index.Count);
 		};
 	}
@@ -305,36 +304,36 @@ else {
 	}
 
 	public virtual void erase_subfilter_unlinked(int subfilter_number) {
-		swap_subfilter2(subfilter_number, (int)(subfilter.Count - 1), false);
+		swap_subfilter2(subfilter_number, subfilter.Count - 1, false);
 		subfilter.RemoveAt(subfilter.Count - 1);
 		relink_subfilter_index(subfilter_number);
 	}
 
 	public virtual void swap_subfilter(presubfilter_class presubfilter1, int subfilter_index1, presubfilter_class presubfilter2, int subfilter_index2) {
-		if ((int)(subfilter_index2) < 0 || (int)(subfilter_index2) > (int)(presubfilter2.subfilter_index.Count - 1)) {
+		if (subfilter_index2 < 0 || subfilter_index2 > presubfilter2.subfilter_index.Count - 1) {
 			return;
 		};
-		var subfilter_class0 = subfilter[(presubfilter1.subfilter_index[(subfilter_index1)])];
-		subfilter[(presubfilter1.subfilter_index[(subfilter_index1)])] = subfilter[(presubfilter2.subfilter_index[(subfilter_index2)])];
-		subfilter[(presubfilter2.subfilter_index[(subfilter_index2)])] = subfilter_class0;
-		if (!(subfilter[(presubfilter1.subfilter_index[(subfilter_index1)])].color_subfilter[0] >= 1.5f)) {
-			subfilter[(presubfilter1.subfilter_index[(subfilter_index1)])].color_subfilter = (subfilter[(presubfilter1.subfilter_index[(subfilter_index1)])].color_subfilter + new Color(1, 1, 1, 1));
+		var subfilter_swap = subfilter[presubfilter1.subfilter_index[subfilter_index1]];
+		subfilter[presubfilter1.subfilter_index[subfilter_index1]] = subfilter[presubfilter2.subfilter_index[subfilter_index2]];
+		subfilter[presubfilter2.subfilter_index[subfilter_index2]] = subfilter_swap;
+		if (!(subfilter[presubfilter1.subfilter_index[subfilter_index1]].color_subfilter[0] >= 1.5f)) {
+			subfilter[presubfilter1.subfilter_index[subfilter_index1]].color_subfilter = subfilter[presubfilter1.subfilter_index[subfilter_index1]].color_subfilter + new Color(1, 1, 1, 1);
 		};
-		if (!(subfilter[(presubfilter2.subfilter_index[(subfilter_index2)])].color_subfilter[0] >= 1.5f)) {
-			subfilter[(presubfilter2.subfilter_index[(subfilter_index2)])].color_subfilter = (subfilter[(presubfilter2.subfilter_index[(subfilter_index2)])].color_subfilter + new Color(1, 1, 1, 1));
+		if (!(subfilter[presubfilter2.subfilter_index[subfilter_index2]].color_subfilter[0] >= 1.5f)) {
+			subfilter[presubfilter2.subfilter_index[subfilter_index2]].color_subfilter = subfilter[presubfilter2.subfilter_index[subfilter_index2]].color_subfilter + new Color(1, 1, 1, 1);
 		};
 	}
 
 	public virtual void swap_subfilter2(int subfilter_number1, int subfilter_number2, bool blink) {
-		var subfilter_class0 = subfilter[(subfilter_number1)];
-		subfilter[(subfilter_number1)] = subfilter[(subfilter_number2)];
-		subfilter[(subfilter_number2)] = subfilter_class0;
+		var subfilter_swap = subfilter[subfilter_number1];
+		subfilter[subfilter_number1] = subfilter[subfilter_number2];
+		subfilter[subfilter_number2] = subfilter_swap;
 		if (blink) {
 			if (!(subfilter[subfilter_number1].color_subfilter[0] >= 1.5f)) {
-				subfilter[subfilter_number1].color_subfilter = (subfilter[subfilter_number1].color_subfilter + new Color(1, 1, 1, 1));
+				subfilter[subfilter_number1].color_subfilter = subfilter[subfilter_number1].color_subfilter + new Color(1, 1, 1, 1);
 			};
 			if (!(subfilter[subfilter_number2].color_subfilter[0] >= 1.5f)) {
-				subfilter[subfilter_number2].color_subfilter = (subfilter[subfilter_number2].color_subfilter + new Color(1, 1, 1, 1));
+				subfilter[subfilter_number2].color_subfilter = subfilter[subfilter_number2].color_subfilter + new Color(1, 1, 1, 1);
 			};
 		};
 	}
@@ -344,7 +343,7 @@ else {
 		subfilter.Clear();
 		prelayers.Clear();
 		reset_swapcopy();
-		prelayers.Add((new prelayer_class(1, 0)));
+		prelayers.Add(new prelayer_class(1, 0));
 		prelayer = prelayers[0];
 		prelayer.prearea.active = false;
 		filename = string.Empty;
@@ -376,17 +375,13 @@ else {
 		copy_object_select = false;
 		copy_color_range_select = false;
 		copy_description_select = false;
-		var count0 = 0;
-		for (count0 = 0; count0 < filter.Count; count0++) {
-			var count1 = 0;
-			for (; count1 < filter[count0].precurve_list.Count; count1++) {
+		for (int count0 = 0; count0 < filter.Count; count0++) {
+			for (int count1 = 0; count1 < filter[count0].precurve_list.Count; count1++) {
 				filter[count0].precurve_list[count1].curve_text = "Curve";
 			};
 		};
-		var count2 = 0;
-		for (; count2 < subfilter.Count; count2++) {
-			var count3 = 0;
-			for (; count3 < subfilter[count2].precurve_list.Count; count3++) {
+		for (int count2 = 0; count2 < subfilter.Count; count2++) {
+			for (int count3 = 0; count3 < subfilter[count2].precurve_list.Count; count3++) {
 				subfilter[count2].precurve_list[count3].curve_text = "Curve";
 			};
 		};
@@ -394,10 +389,8 @@ else {
 
 	public virtual void reset_software_version() {
 		software_id = 0;
-		var count0 = 0;
-		for (; count0 < prelayers.Count; count0++) {
-			var count1 = 0;
-			for (; count1 < prelayers[count0].layer.Count; count1++) {
+		for (int count0 = 0; count0 < prelayers.Count; count0++) {
+			for (int count1 = 0; count1 < prelayers[count0].layer.Count; count1++) {
 				prelayers[count0].layer[count1].software_id = 0;
 			};
 		};
@@ -413,19 +406,19 @@ else {
 			}
 			else {
 				if (layer.output == layer_output_enum.splat) {
-					return (int)(layer.splat_output.splat.Count);
+					return layer.splat_output.splat.Count;
 				}
 				else {
 					if (layer.output == layer_output_enum.tree) {
-						return (int)(layer.tree_output.tree.Count);
+						return layer.tree_output.tree.Count;
 					}
 					else {
 						if (layer.output == layer_output_enum.grass) {
-							return (int)(layer.grass_output.grass.Count);
+							return layer.grass_output.grass.Count;
 						}
 						else {
 							if (layer.output == layer_output_enum.@object) {
-								return (int)(layer.object_output.@object.Count);
+								return layer.object_output.@object.Count;
 							}
 							else {
 								return -1;
@@ -460,18 +453,15 @@ else {
 	}
 
 	public virtual bool swap_search_layer(prelayer_class prelayer1, prelayer_class prelayer2, layer_class layer, string text1, string text2) {
-		if ((int)(prelayer2.index) > 0) {
-			var count0 = 0;
-			for (; count0 < prelayer1.layer.Count; count0++) {
-				var count1 = 0;
-				for (; count1 < prelayer1.layer[count0].object_output.@object.Count; count1++) {
+		if (prelayer2.index > 0) {
+			for (int count0 = 0; count0 < prelayer1.layer.Count; count0++) {
+				for (int count1 = 0; count1 < prelayer1.layer[count0].object_output.@object.Count; count1++) {
 					if (prelayer1.layer[count0].object_output.@object[count1].prelayer_created) {
-						var count2 = 0;
-						for (; count2 < prelayers[prelayer1.layer[count0].object_output.@object[count1].prelayer_index].layer.Count; count2++) {
-							if (RuntimeServices.EqualityOperator(prelayers[prelayer1.layer[count0].object_output.@object[count1].prelayer_index].layer[count2], layer)) {
+						for (int count2 = 0; count2 < prelayers[prelayer1.layer[count0].object_output.@object[count1].prelayer_index].layer.Count; count2++) {
+							if (prelayers[prelayer1.layer[count0].object_output.@object[count1].prelayer_index].layer[count2] == layer) {
 								prelayer1.layer[count0].swap_text = prelayer1.layer[count0].swap_text.Replace(text1, text2);
 							};
-							if ((int)(prelayers[prelayer1.layer[count0].object_output.@object[count1].prelayer_index].layer.Count) > 0 && swap_search_layer(prelayers[prelayer1.layer[count0].object_output.@object[count1].prelayer_index], prelayer2, layer, text1, text2)) {
+							if (prelayers[prelayer1.layer[count0].object_output.@object[count1].prelayer_index].layer.Count > 0 && swap_search_layer(prelayers[prelayer1.layer[count0].object_output.@object[count1].prelayer_index], prelayer2, layer, text1, text2)) {
 								prelayer1.layer[count0].swap_text = prelayer1.layer[count0].swap_text.Replace(text1, text2);
 								return true;
 							};
@@ -484,38 +474,38 @@ else {
 	}
 
 	public virtual void set_area_cube(int terrain_number) {
-		var terrain_class0 = terrains[terrain_number];
-		var axis = new Vector3();
-		var num = terrain_class0.terrain.terrainData.size.x / resolution;
-		var num1 = terrain_class0.terrain.terrainData.size.z / resolution;
-		var vector30 = terrain_class0.terrain.transform.position;
-		axis.x = (terrain_class0.prearea.area.xMax - terrain_class0.prearea.area.x) * num;
-		axis.z = (terrain_class0.prearea.area.yMax - terrain_class0.prearea.area.y) * num1;
-		axis.y = 50;
-		vector30.x = vector30.x + (terrain_class0.prearea.area.x * num + axis.x / 2);
-		vector30.z = vector30.z + (terrain_class0.prearea.area.y * num1 + axis.z / 2);
-		vector30.y = transform.position.y;
-		transform.position = vector30;
-		transform.localScale = axis;
+		var preterrain1 = terrains[terrain_number];
+		var cube_size = new Vector3();
+		var conversion_x = preterrain1.terrain.terrainData.size.x / resolution;
+		var conversion_z = preterrain1.terrain.terrainData.size.z / resolution;
+		var cube_position = preterrain1.terrain.transform.position;
+		cube_size.x = (preterrain1.prearea.area.xMax - preterrain1.prearea.area.x) * conversion_x;
+		cube_size.z = (preterrain1.prearea.area.yMax - preterrain1.prearea.area.y) * conversion_z;
+		cube_size.y = 50;
+		cube_position.x = cube_position.x + (preterrain1.prearea.area.x * conversion_x + cube_size.x / 2);
+		cube_position.z = cube_position.z + (preterrain1.prearea.area.y * conversion_z + cube_size.z / 2);
+		cube_position.y = transform.position.y;
+		transform.position = cube_position;
+		transform.localScale = cube_size;
 	}
 
 	public virtual void calc_area_max(area_class prearea) {
-		var rect0 = new Rect();
-		rect0.width = terrains[0].tiles.x * terrains[0].size.x;
-		rect0.height = terrains[0].tiles.y * terrains[0].size.z;
-		int num1 = 0;
+		var area_max = new Rect();
+		area_max.width = terrains[0].tiles.x * terrains[0].size.x;
+		area_max.height = terrains[0].tiles.y * terrains[0].size.z;
+		int first_tile = 0;
 		for (int i1 = 0; i1 < terrains.Count; i1++) {
 			if (terrains[i1].tile_z == 0 && terrains[i1].tile_x == 0) {
-				num1 = i1;
-				if (!(bool)terrains[i1].terrain) {
+				first_tile = i1;
+				if (!terrains[i1].terrain) {
 					return;
 				};
 				break;
 			};
 		};
-		rect0.x = terrains[num1].terrain.transform.position.x;
-		rect0.y = terrains[num1].terrain.transform.position.z;
-		prearea.area_max = rect0;
+		area_max.x = terrains[first_tile].terrain.transform.position.x;
+		area_max.y = terrains[first_tile].terrain.transform.position.z;
+		prearea.area_max = area_max;
 		prearea.round_area_to_step(prearea.area_max);
 		correct_area_max(prearea);
 	}
@@ -538,19 +528,19 @@ else {
 	public virtual void set_terrain_length(int length_new) {
 		if (length_new != terrains.Count) {
 			if (length_new > terrains.Count) {
-				terrains.Add((new terrain_class()));
+				terrains.Add(new terrain_class());
 				if (terrains.Count > 1) {
-					terrains[(terrains.Count - 1)].size = terrains[(terrains.Count - 2)].size;
-					terrains[(terrains.Count - 1)].heightmap_resolution_list = terrains[(terrains.Count - 2)].heightmap_resolution_list;
-					terrains[(terrains.Count - 1)].splatmap_resolution_list = terrains[(terrains.Count - 2)].splatmap_resolution_list;
-					terrains[(terrains.Count - 1)].basemap_resolution_list = terrains[(terrains.Count - 2)].basemap_resolution_list;
-					terrains[(terrains.Count - 1)].detailmap_resolution_list = terrains[(terrains.Count - 2)].detailmap_resolution_list;
-					terrains[(terrains.Count - 1)].detail_resolution_per_patch_list = terrains[(terrains.Count - 2)].detail_resolution_per_patch_list;
+					terrains[terrains.Count - 1].size = terrains[terrains.Count - 2].size;
+					terrains[terrains.Count - 1].heightmap_resolution_list = terrains[terrains.Count - 2].heightmap_resolution_list;
+					terrains[terrains.Count - 1].splatmap_resolution_list = terrains[terrains.Count - 2].splatmap_resolution_list;
+					terrains[terrains.Count - 1].basemap_resolution_list = terrains[terrains.Count - 2].basemap_resolution_list;
+					terrains[terrains.Count - 1].detailmap_resolution_list = terrains[terrains.Count - 2].detailmap_resolution_list;
+					terrains[terrains.Count - 1].detail_resolution_per_patch_list = terrains[terrains.Count - 2].detail_resolution_per_patch_list;
 					set_terrain_resolution_from_list(terrains[terrains.Count - 1]);
 				};
-				terrains[(terrains.Count - 1)].prearea.area.xMax = resolution;
-				terrains[(terrains.Count - 1)].prearea.area.yMax = resolution;
-				terrains[(terrains.Count - 1)].index = (int)(terrains.Count - 1);
+				terrains[terrains.Count - 1].prearea.area.xMax = resolution;
+				terrains[terrains.Count - 1].prearea.area.yMax = resolution;
+				terrains[terrains.Count - 1].index = terrains.Count - 1;
 }
 else {
 				terrains.RemoveAt(terrains.Count - 1);
@@ -573,62 +563,61 @@ else {
 
 	public virtual void set_terrain_text() {
 		if (terrains.Count > 1) {
-			terrain_text = (("Terrains(" + terrains.Count) + ")");
+			terrain_text = "Terrains(" + terrains.Count + ")";
 }
 else {
-			terrain_text = (("Terrain(" + terrains.Count) + ")");
+			terrain_text = "Terrain(" + terrains.Count + ")";
 		};
 	}
 
 	public virtual int add_raw_file(string file) {
-		var num = check_raw_file_in_list(file);
-		var fileinfo0 = new FileInfo(file);
-		int num1;
-		if (fileinfo0.Exists) {
-			var single0 = Mathf.Sqrt((fileinfo0.Length / 2));
-			if (num != -1) {
-				raw_files[(num)].resolution = (int)(single0);
-				num1 = num;
+		var list_index = check_raw_file_in_list(file);
+		var file_info = new FileInfo(file);
+		int result;
+		if (file_info.Exists) {
+			var raw_resolution = Mathf.Sqrt(file_info.Length / 2);
+			if (list_index != -1) {
+				raw_files[list_index].resolution = (int)raw_resolution;
+				result = list_index;
 }
 else {
-				if (single0 == Mathf.Round(Mathf.Sqrt((fileinfo0.Length / 2)))) {
-					raw_files.Add((new raw_file_class()));
-					raw_files[raw_files.Count - 1].filename = fileinfo0.Name;
+				if (raw_resolution == Mathf.Round(Mathf.Sqrt(file_info.Length / 2))) {
+					raw_files.Add(new raw_file_class());
+					raw_files[raw_files.Count - 1].filename = file_info.Name;
 					raw_files[raw_files.Count - 1].file = file;
-					raw_files[raw_files.Count - 1].resolution = (int)(single0);
+					raw_files[raw_files.Count - 1].resolution = (int)raw_resolution;
 					raw_files[raw_files.Count - 1].assigned = true;
 					raw_files[raw_files.Count - 1].created = true;
-					num1 = raw_files.Count - 1;
+					result = raw_files.Count - 1;
 				}
 				else {
-					num1 = -2;
+					result = -2;
 				};
 			};
 }
 else {
-			num1 = -1;
+			result = -1;
 		};
-		return num1;
+		return result;
 	}
 
 	public virtual bool erase_raw_file(int raw_file_index) {
-		int num;
+		bool result;
 		if (raw_file_index < raw_files.Count) {
-			raw_files[(raw_file_index)] = raw_files[raw_files.Count - 1];
+			raw_files[raw_file_index] = raw_files[raw_files.Count - 1];
 			raw_files.RemoveAt(raw_files.Count - 1);
 			loop_raw_file(raw_file_index, false, true, false);
-			num = 1;
+			result = true;
 }
 else {
-			num = 0;
+			result = false;
 		};
-		return num != 0;
+		return result;
 	}
 
 	public virtual int check_raw_file_in_list(string file) {
-		var count0 = 0;
-		for (; count0 < raw_files.Count; count0++) {
-			if (file.ToLower() == raw_files[(count0)].file.ToLower()) {
+		for (int count0 = 0; count0 < raw_files.Count; count0++) {
+			if (file.ToLower() == raw_files[count0].file.ToLower()) {
 				return count0;
 			};
 		};
@@ -636,11 +625,11 @@ else {
 	}
 
 	public virtual void strip_auto_search_file(auto_search_class auto_search) {
-		var str0 = new string("0"[0], auto_search.digits);
-		var str1 = auto_search.format.Replace("%x", auto_search.start_x.ToString(str0));
-		str1 = str1.Replace("%y", auto_search.start_y.ToString(str0));
-		str1 = str1.Replace("%n", auto_search.start_n.ToString(str0));
-		auto_search.filename = Path.GetFileNameWithoutExtension(auto_search.path_full).Replace(str1, string.Empty);
+		var digits_format = new string('0', auto_search.digits);
+		var numbers = auto_search.format.Replace("%x", auto_search.start_x.ToString(digits_format));
+		numbers = numbers.Replace("%y", auto_search.start_y.ToString(digits_format));
+		numbers = numbers.Replace("%n", auto_search.start_n.ToString(digits_format));
+		auto_search.filename = Path.GetFileNameWithoutExtension(auto_search.path_full).Replace(numbers, string.Empty);
 		auto_search.extension = Path.GetExtension(auto_search.path_full);
 		if (auto_search.extension.Length != 0) {
 			auto_search.filename = auto_search.filename.Replace(auto_search.extension, string.Empty);
@@ -648,29 +637,29 @@ else {
 	}
 
 	public virtual void auto_search_raw(raw_class raw) {
-		if ((int)(raw.file_index.Count) < 2 || raw.file_index[0] < 0) {
+		if (raw.file_index.Count < 2 || raw.file_index[0] < 0) {
 			return;
 		};
 		if (!raw_files[raw.file_index[0]].assigned) {
 			return;
 		};
-		var raw_file_class0 = raw_files[raw.file_index[0]].filename;
-		var str0 = raw_files[raw.file_index[0]].file.Replace(raw_file_class0, string.Empty);
-		var num1 = 0;
-		var str1 = raw.auto_search.format;
-		string str2 = null;
-		var str3 = new string("0"[0], raw.auto_search.digits);
-		var num2 = (int)(Mathf.Sqrt((raw.file_index.Count)));
-		for (int i1 = 0; i1 < num2; i1++) {
-			for (int i2 = 0; i2 < num2; i2++) {
-				str2 = str1.Replace("%x", (i1 + raw.auto_search.start_x).ToString(str3));
-				str2 = str2.Replace("%y", (i2 + raw.auto_search.start_y).ToString(str3));
-				str2 = str2.Replace("%n", (num1 + raw.auto_search.start_n).ToString(str3));
-				var num3 = add_raw_file((((str0 + raw.auto_search.filename) + str2) + raw.auto_search.extension));
-				if (num3 > -1) {
-					raw.file_index[(num1)] = num3;
+		var filename = raw_files[raw.file_index[0]].filename;
+		var path = raw_files[raw.file_index[0]].file.Replace(filename, string.Empty);
+		var file_number = 0;
+		var format = raw.auto_search.format;
+		string numbers = null;
+		var digits_format = new string('0', raw.auto_search.digits);
+		var tiles = (int)Mathf.Sqrt(raw.file_index.Count);
+		for (int i1 = 0; i1 < tiles; i1++) {
+			for (int i2 = 0; i2 < tiles; i2++) {
+				numbers = format.Replace("%x", (i1 + raw.auto_search.start_x).ToString(digits_format));
+				numbers = numbers.Replace("%y", (i2 + raw.auto_search.start_y).ToString(digits_format));
+				numbers = numbers.Replace("%n", (file_number + raw.auto_search.start_n).ToString(digits_format));
+				var raw_file_index = add_raw_file(path + raw.auto_search.filename + numbers + raw.auto_search.extension);
+				if (raw_file_index > -1) {
+					raw.file_index[file_number] = raw_file_index;
 				};
-				num1++;
+				file_number++;
 			};
 		};
 		clean_raw_file_list();
@@ -678,8 +667,7 @@ else {
 
 	public virtual void clean_raw_file_list() {
 		loop_raw_file(0, false, false, true);
-		var count0 = 0;
-		for (; count0 < raw_files.Count; count0++) {
+		for (int count0 = 0; count0 < raw_files.Count; count0++) {
 			if (!raw_files[count0].linked) {
 				erase_raw_file(count0);
 				count0--;
@@ -688,10 +676,9 @@ else {
 	}
 
 	public virtual bool loop_raw_file(int raw_file_index, bool check_double, bool relink, bool mark_linked) {
-		var num = 0;
+		var link_count = 0;
 		if (mark_linked) {
-			var count0 = 0;
-			for (; count0 < raw_files.Count; count0++) {
+			for (int count0 = 0; count0 < raw_files.Count; count0++) {
 				if (raw_files[count0].created) {
 					raw_files[count0].linked = false;
 				};
@@ -704,9 +691,9 @@ else {
 				};
 				if (check_double) {
 					if (terrains[i1].raw_file_index == raw_file_index) {
-						num++;
+						link_count++;
 					};
-					if (num > 1) {
+					if (link_count > 1) {
 						return true;
 					};
 				};
@@ -716,17 +703,16 @@ else {
 			};
 		};
 		for (int i2 = 0; i2 < filter.Count; i2++) {
-			var count1 = 0;
-			for (; count1 < filter[i2].raw.file_index.Count; count1++) {
+			for (int count1 = 0; count1 < filter[i2].raw.file_index.Count; count1++) {
 				if (filter[i2].raw.file_index[count1] > -1) {
 					if (mark_linked) {
 						raw_files[filter[i2].raw.file_index[count1]].linked = true;
 					};
 					if (check_double) {
 						if (filter[i2].raw.file_index[count1] == raw_file_index) {
-							num++;
+							link_count++;
 						};
-						if (num > 1) {
+						if (link_count > 1) {
 							return true;
 						};
 					};
@@ -737,17 +723,16 @@ else {
 			};
 		};
 		for (int i3 = 0; i3 < subfilter.Count; i3++) {
-			var count2 = 0;
-			for (; count2 < subfilter[i3].raw.file_index.Count; count2++) {
+			for (int count2 = 0; count2 < subfilter[i3].raw.file_index.Count; count2++) {
 				if (subfilter[i3].raw.file_index[count2] > -1) {
 					if (mark_linked) {
 						raw_files[subfilter[i3].raw.file_index[count2]].linked = true;
 					};
 					if (check_double) {
 						if (subfilter[i3].raw.file_index[count2] == raw_file_index) {
-							num++;
+							link_count++;
 						};
-						if (num > 1) {
+						if (link_count > 1) {
 							return true;
 						};
 					};
@@ -761,25 +746,25 @@ else {
 	}
 
 	public virtual void auto_search_heightmap(terrain_class preterrain1) {
-		var file = raw_files[(preterrain1.raw_file_index)].file;
-		var fileinfo0 = new FileInfo(file);
-		var str0 = fileinfo0.DirectoryName.Replace("\\", "/");
-		string str2 = null;
+		var file = raw_files[preterrain1.raw_file_index].file;
+		var file_info = new FileInfo(file);
+		var directory = file_info.DirectoryName.Replace("\\", "/");
+		string terrain_file = null;
 		int index;
 		for (int i1 = 0; i1 < terrains.Count; i1++) {
-			if (!(bool)terrains[i1].terrain) {
+			if (!terrains[i1].terrain) {
 				continue;
 			};
-			if (!(bool)terrains[i1].terrain.terrainData) {
+			if (!terrains[i1].terrain.terrainData) {
 				continue;
 			};
-			str2 = ((str0 + "/") + terrains[i1].terrain.name) + ".raw";
-			index = add_raw_file(str2);
+			terrain_file = directory + "/" + terrains[i1].terrain.name + ".raw";
+			index = add_raw_file(terrain_file);
 			if (index > -1) {
 				terrains[i1].raw_file_index = index;
-				raw_files[index].mode = raw_files[(preterrain1.raw_file_index)].mode;
+				raw_files[index].mode = raw_files[preterrain1.raw_file_index].mode;
 				if (!(terrains[i1].color_terrain[0] >= 1.5f)) {
-					terrains[i1].color_terrain = (terrains[i1].color_terrain + new Color(0.5f, 0.5f, 1, 0.5f));
+					terrains[i1].color_terrain = terrains[i1].color_terrain + new Color(0.5f, 0.5f, 1, 0.5f);
 				};
 			};
 		};
@@ -788,7 +773,7 @@ else {
 
 	public virtual void assign_heightmap_all_terrain() {
 		for (int i1 = 0; i1 < terrains.Count; i1++) {
-			if (!(bool)terrains[i1].terrain) {
+			if (!terrains[i1].terrain) {
 				continue;
 			};
 			if (terrains[i1].raw_file_index > -1) {
