@@ -72,28 +72,27 @@ public partial class terraincomposer_save : MonoBehaviour
 			}
 			else if (type == condition_type_enum.Direction)
 			{
-				float d = default(float);
-				float values = default(float);
-				float value = default(float);
+				float direction_x;
+				float direction_y;
+				float direction_z;
 				if (!(normal.x < 0f))
 				{
-					d = filter.precurve_x_right.curve.Evaluate(normal.x);
+					direction_x = filter.precurve_x_right.curve.Evaluate(normal.x);
 				}
 				else
 				{
-					d = filter.precurve_x_left.curve.Evaluate(normal.x);
+					direction_x = filter.precurve_x_left.curve.Evaluate(normal.x);
 				}
 				if (!(normal.z < 0f))
 				{
-					value = filter.precurve_z_right.curve.Evaluate(normal.z);
+					direction_z = filter.precurve_z_right.curve.Evaluate(normal.z);
 				}
 				else
 				{
-					value = filter.precurve_z_left.curve.Evaluate(normal.z);
+					direction_z = filter.precurve_z_left.curve.Evaluate(normal.z);
 				}
-				values = filter.precurve_y.curve.Evaluate(normal.y);
-				float filterValue = d + values + value;
-				filter_input = filterValue;
+				direction_y = filter.precurve_y.curve.Evaluate(normal.y);
+				filter_input = direction_x + direction_y + direction_z;
 			}
 			else if (type == condition_type_enum.Image)
 			{
