@@ -218,16 +218,16 @@ public partial class terraincomposer_save : MonoBehaviour
 	public virtual void loop_prelayer(string command, int index, bool loop_inactive)
 	{
 		bool pre_image_size = false;
-		bool pre_subimage = false;
-		bool pre_rawfile = false;
-		bool pre_template = false;
+		bool pre_clear_parents = false;
+		bool pre_reset_swap_copy = false;
+		bool pre_texture_resize_null = false;
 		bool pre_foldout = false;
 		bool pre_error = false;
-		bool pre_color = false;
+		bool pre_store_last_values = false;
 		bool pre_area = false;
 		bool pre_unload_texture = false;
-		bool pre_existing = false;
-		bool pre_cmd = false;
+		bool pre_object_child_list = false;
+		bool pre_check_measure_normal = false;
 		bool pre_st = false;
 		bool pre_fix = false;
 		bool pre_inf = false;
@@ -239,37 +239,37 @@ public partial class terraincomposer_save : MonoBehaviour
 		bool pre_set_as_default = false;
 		
 		if (command.IndexOf("(cmn)") != -1)
-			pre_cmd = true;
+			pre_check_measure_normal = true;
 		
 		if (command.IndexOf("(st)") != -1)
 			pre_st = true;
 		
 		if (command.IndexOf("(rsc") != -1)
-			pre_rawfile = true;
+			pre_reset_swap_copy = true;
 		
 		if (command.IndexOf("(ias)") != -1)
 			pre_image_size = true;
 		
 		if (command.IndexOf("(trn)") != -1)
-			pre_template = true;
+			pre_texture_resize_null = true;
 		
 		if (command.IndexOf("(ed)") != -1)
 			pre_error = true;
 		
 		if (command.IndexOf("(slv)") != -1)
-			pre_color = true;
+			pre_store_last_values = true;
 		
 		if (command.IndexOf("(ut)") != -1)
 			pre_unload_texture = true;
 		
 		if (command.IndexOf("(ocr)") != -1)
-			pre_existing = true;
+			pre_object_child_list = true;
 		
 		if (command.IndexOf("(asr)") != -1)
 			pre_area = true;
 		
 		if (command.IndexOf("(cpo)") != -1)
-			pre_subimage = true;
+			pre_clear_parents = true;
 		
 		if (command.IndexOf("(inf)") != -1)
 			pre_inf = true;
@@ -344,11 +344,11 @@ public partial class terraincomposer_save : MonoBehaviour
 				prelayers[count_prelayer].prearea.step_old = prelayers[count_prelayer].prearea.step;
 			}
 			
-			if (pre_rawfile || pre_close_all_foldout)
+			if (pre_reset_swap_copy || pre_close_all_foldout)
 			{
 				for (int d_count = 0; d_count < prelayers[count_prelayer].predescription.description.Count; d_count++)
 				{
-					if (pre_rawfile)
+					if (pre_reset_swap_copy)
 					{
 						prelayers[count_prelayer].predescription.description[d_count].swap_text = "S";
 						prelayers[count_prelayer].predescription.description[d_count].swap_select = false;
@@ -441,7 +441,7 @@ public partial class terraincomposer_save : MonoBehaviour
 					}
 				}
 				
-				if (pre_rawfile)
+				if (pre_reset_swap_copy)
 				{
 					lay1.swap_text = "S";
 					lay1.swap_select = false;
@@ -526,7 +526,7 @@ public partial class terraincomposer_save : MonoBehaviour
 						
 						// tree prefilter
 						call_from = 1; count_tree = tree_count;
-						loop_prefilter(lay1.tree_output.tree[tree_count].prefilter, index, pre_fix, pre_inf, loop_inactive, pre_image_size, pre_template, pre_unload_texture, pre_error, pre_color, pre_rawfile, pre_cmd, pre_close_all_foldout, pre_foldout_filter, pre_foldout_subfilter, pre_load_raw_files, pre_set_as_default);
+						loop_prefilter(lay1.tree_output.tree[tree_count].prefilter, index, pre_fix, pre_inf, loop_inactive, pre_image_size, pre_texture_resize_null, pre_unload_texture, pre_error, pre_store_last_values, pre_reset_swap_copy, pre_check_measure_normal, pre_close_all_foldout, pre_foldout_filter, pre_foldout_subfilter, pre_load_raw_files, pre_set_as_default);
 					}
 					
 					if (lay1.output == layer_output_enum.@object)
@@ -562,9 +562,9 @@ public partial class terraincomposer_save : MonoBehaviour
 								
 								if (lay1.object_output.object_value.active[object_count])
 									if (object_output || loop_inactive)
-										if (pre_subimage)
+										if (pre_clear_parents)
 										{
-											if (pre_existing)
+											if (pre_object_child_list)
 												create_object_child_list(preobject1);
 											
 											Transform preobject = preobject1.parent;
@@ -584,7 +584,7 @@ public partial class terraincomposer_save : MonoBehaviour
 					
 					// layer prefilter
 					call_from = 0;
-					loop_prefilter(lay1.prefilter, index, pre_fix, pre_inf, loop_inactive, pre_image_size, pre_template, pre_unload_texture, pre_error, pre_color, pre_rawfile, pre_cmd, pre_close_all_foldout, pre_foldout_filter, pre_foldout_subfilter, pre_load_raw_files, pre_set_as_default);
+					loop_prefilter(lay1.prefilter, index, pre_fix, pre_inf, loop_inactive, pre_image_size, pre_texture_resize_null, pre_unload_texture, pre_error, pre_store_last_values, pre_reset_swap_copy, pre_check_measure_normal, pre_close_all_foldout, pre_foldout_filter, pre_foldout_subfilter, pre_load_raw_files, pre_set_as_default);
 				}
 			}
 		}
